@@ -1,0 +1,192 @@
+using Godot;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using System.Threading.Tasks;
+
+public partial class ClientUDP : Node
+{
+	// Called when the node enters the scene tree for the first time.
+
+	private ENetMultiplayerPeer peer;
+
+	[Export]
+	public LineEdit login;
+	[Export]
+	public LineEdit password;
+	public int userIdInDB;
+	[Export]
+    public Node loginpass;
+	[Export]
+    public Node CharacterList;
+	[Export]
+	public Node CreationForm;
+	[Export]
+    public LineEdit gameCharacterName;
+	public string gameCharacterNameText;
+
+	public GameCharacterData currentGameCharacter;
+	public static ClientUDP instance;
+	public List<GameCharacterData> listGameCharactersData = new List<GameCharacterData>();
+
+    public override void _Ready()
+	{
+		instance = this;
+	}
+
+	private void CreateClient(string address,int port)
+	{
+		NetworkManager.instance.tempName = "client";
+		this.Multiplayer.PeerConnected += PeerConnected;
+		this.Multiplayer.ConnectedToServer += ConnectedToServer;
+		this.Multiplayer.ServerDisconnected += DisconnectedToServer;
+        peer = new ENetMultiplayerPeer();
+		Godot.Error error = peer.CreateClient(address,port);
+		if(error != Error.Ok){
+			GD.Print("error cannot to host! :"+error);
+			return;
+		}
+		NetworkManager.instance.isClient=true;
+		peer.Host.Compress(ENetConnection.CompressionMode.RangeCoder);
+		this.Multiplayer.MultiplayerPeer = peer;
+
+
+		
+		GD.Print("Connect avec le Client");
+		NetworkManager.instance.nodeClient.Visible = false;
+		NetworkManager.instance.nodeServer.Visible = false;
+		
+	}
+
+	public void OnClientButtonPressed()
+		{
+			GD.Print("Pressed Client");
+			CreateClient(DataConnector.dataConnector.ip,8910);
+		}
+
+	private void ConnectedToServer(){
+		GD.Print("coucou nouveau client sur le serveur");
+		NetworkManager.instance.authentificationCheck(login.Text, password.Text);
+	}
+
+	private void PeerConnected(long id ){
+		
+		GD.Print("coucou ami");
+	}
+
+	private void DisconnectedToServer(){
+	
+		GD.Print("connection end from server");
+	}
+
+	public void CreateHUD(){
+		GD.Print("CreateHUD");
+		PackedScene myScene = (PackedScene)GD.Load("res://Client/HUD/MainScenes/HUD.tscn");
+		Node instance = myScene.Instantiate();
+		NetworkManager.instance.mainNode.AddChild(instance);
+		CharacterInfoHUD();
+	}
+	private async Task CharacterInfoHUD(){
+		await WaitForSingletonStart();
+		CharacterStatManager.instance.CreationCharacterStatList();
+		CharacterStatManager.instance.CreationStuffStatList();
+		WarFieldHUD.instance.CreationWarFieldList();
+	}
+
+	private async Task WaitForSingletonStart(){
+	
+		while(CharacterStatManager.instance == null || WarFieldHUD.instance == null){
+			await Task.Delay(100); // Attends de manière asynchrone sans bloquer le thread principal.
+		}
+	}
+
+	public void OnClickCreateNewCharacter(){
+		
+		if(instance.listGameCharactersData.Count>3){
+			GD.Print("trop de personnage");return;
+		}
+		GD.Print("CreateNewCharacter");
+
+		CharacterList.SetProcess(false);
+		CharacterList.SetProcessInput(false);
+		((CanvasItem)CharacterList).Visible = false;
+		
+		CreationForm.SetProcess(true);
+		CreationForm.SetProcessInput(true);
+		NewCharacterScrollView.instance.CreationStatList();
+		((CanvasItem)CreationForm).Visible = true;
+
+		
+	}
+	public void OnClickValidateCreateNewCharacter(){
+		GD.Print("ValidateCreateNewCharacter");
+		Dictionary<string,Node> mappedStatistic = new Dictionary<string, Node>();
+
+		string sqlCommand = SQLNewCharacter(NewCharacterScrollView.instance.playerStat);
+		GD.Print(sqlCommand);
+
+		CreationForm.SetProcess(false);
+		CreationForm.SetProcessInput(false);
+		((CanvasItem)CreationForm).Visible = false;
+
+		CharacterList.SetProcess(true);
+		CharacterList.SetProcessInput(true);
+		((CanvasItem)CharacterList).Visible = true;
+
+		NetworkManager.instance.WriteSQL(sqlCommand);
+		lazyTemporaryFonction();
+	}
+	private async Task lazyTemporaryFonction(){
+
+		foreach(Node n in CharacterScrollView.instance.characters){
+			n.QueueFree();			
+		}
+		
+
+		GD.Print("wait");
+		await Task.Delay(500);
+		GD.Print("end wait");
+
+		NetworkManager.instance.AskForCharacter(userIdInDB);
+	}
+	private static string QuoteSQLString(string value){
+		return "\"" + (value ?? "").Replace("\"", "\"\"") + "\"";
+	}
+	public string SQLNewCharacter(List<Node> playerStats){
+		string stringQuery = "";
+
+		//ADD NEW CHARACTER
+		StringBuilder sbGameCharacters = new StringBuilder();
+		string login = instance.login.Text;
+		sbGameCharacters.AppendFormat("INSERT INTO GameCharacters (name, money, timeUnit, userId, otherInfo, exp, level, rpId, isWarCharacter) values ({0},0,0,{1},null,0,1,{2},0);",
+		QuoteSQLString(gameCharacterName.Text), instance.userIdInDB, RolePlayManager.currentRolePlay.Id.Substring(2));
+		stringQuery += sbGameCharacters.ToString();
+
+		//ADD STAT
+    	foreach (Node stat in playerStats)
+	    {
+			string statNumberText = ((NewCharacterStatScrollItem)stat).statNumber.Text;
+			if(statNumberText == "")
+			statNumberText = "0";
+			if(!double.TryParse(statNumberText, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+			statNumberText = "0";
+		
+			StringBuilder sb = new StringBuilder();
+			sb.AppendFormat("INSERT INTO PlayerStats (gameCharacterId, statId, base, mj, stuff, bonus, baseCheck, mjCheck, stuffCheck,bonusCheck) SELECT id,{0},{1}, 0, 0, 0, 0, 0, 0, 0 FROM GameCharacters WHERE userId = {2} AND name = {3};",((NewCharacterStatScrollItem)stat).statId.Substring(2),statNumberText, instance.userIdInDB, QuoteSQLString(gameCharacterName.Text));
+			stringQuery += sb.ToString();
+			
+		}
+		foreach (SubStatData subStat in RolePlayManager.currentRolePlay.SubStatDictionnary.Values)
+		{
+			StringBuilder sbSubStat = new StringBuilder();
+			sbSubStat.AppendFormat("INSERT INTO PlayerSubStat (gameCharacterId, statId, base, mj, stuff, bonus) SELECT id,{0},0, 0, 0, 0 FROM GameCharacters WHERE userId = {1} AND name = {2};",subStat.Id.Substring(2), instance.userIdInDB, QuoteSQLString(gameCharacterName.Text));
+			stringQuery += sbSubStat.ToString();
+		
+		}
+		
+
+		
+		return stringQuery;
+	}
+}
