@@ -15,7 +15,7 @@ public partial class CharacterScrollItem : Node
 	{
         ClientUDP.instance.CharacterList.SetProcess(false);
         ClientUDP.instance.CharacterList.SetProcessInput(false);
-        ClientUDP.instance.CharacterList.Visible = false;
+        ((CanvasItem)ClientUDP.instance.CharacterList).Visible = false;
         ClientUDP.instance.currentGameCharacter = character;
         ClientUDP.instance.CreateHUD();
     }

@@ -54,8 +54,8 @@ public partial class ClientUDP : Node
 
 		
 		GD.Print("Connect avec le Client");
-		NetworkManager.instance.nodeClient.Visible = false;
-		NetworkManager.instance.nodeServer.Visible = false;
+		((CanvasItem)NetworkManager.instance.nodeClient).Visible = false;
+		((CanvasItem)NetworkManager.instance.nodeServer).Visible = false;
 		
 	}
 
@@ -78,6 +78,16 @@ public partial class ClientUDP : Node
 	private void DisconnectedToServer(){
 	
 		GD.Print("connection end from server");
+	}
+
+	public void ConnectionSuccessfull(){
+		loginpass.SetProcess(false);
+		loginpass.SetProcessInput(false);
+		((CanvasItem)loginpass).Visible = false;
+
+		CharacterList.SetProcess(true);
+		CharacterList.SetProcessInput(true);
+		((CanvasItem)CharacterList).Visible = true;
 	}
 
 	public void CreateHUD(){

@@ -170,7 +170,7 @@ public partial class DataConnector : Node
                     var columnName = columnAttribute.columnName;
                     var howToParse = columnAttribute.howToParse;
                     if (columnName is not null)
-                        prop.SetValue(item, JSONNodeToObject(jsonObject[columnName], prop.PropertyType));
+                        prop.SetValue(item, columnAttribute.Prefix is null ? JSONNodeToObject(jsonObject[columnName], prop.PropertyType) : columnAttribute.Prefix + jsonObject[columnName]);
                     else if (howToParse is not null)
                     {
                         foreach (Match match in Regex.Matches(columnAttribute.howToParse, @"\[([a-zA-Z]+)\]"))

@@ -627,12 +627,12 @@ public partial class WarInformationHUD : Node
         selectedUnitRect.Texture = GD.Load<Texture2D>("res://Scenes/GameHUD/WarField/HUD/unitPrefab/" +RolePlayManager.currentRolePlay.UnitDataDictionnary[unit.IdUnitData].Picture + ".png");
         if (position == "right")
         {
-            // Tints the general button, not a unit button, with the side colour.
-            selectedGeneralButton.SelfModulate = new Color("#5e8fb4");
+            // Tints the unit button with the side colour.
+            selectedUnitButton.SelfModulate = new Color("#5e8fb4");
         }
         if (position == "left")
         {
-            selectedGeneralButton.SelfModulate = new Color("#ff0b1e");
+            selectedUnitButton.SelfModulate = new Color("#ff0b1e");
         }
         if (selectedUnit == null)
         {
