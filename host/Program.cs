@@ -61,7 +61,7 @@ public static class Scenes
     private static T Build<T>(T script) where T : Node
     {
         TileSet tileSet = null;
-        foreach (var member in typeof(T).GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+        foreach (var member in script.GetType().GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                      .Where(m => m.GetCustomAttribute<ExportAttribute>() != null))
         {
             var type = member is FieldInfo f ? f.FieldType : ((PropertyInfo)member).PropertyType;

@@ -224,7 +224,7 @@ public partial class NetworkManager : Node
             }
             else
             {
-                warCharacter = new WarCharacter { Id = idWarCharacter, Name = warCharacterName, RpId = Int32.Parse(RolePlayManager.currentRolePlay.Id.Substring(2)), ListOfPowerPerName = null, CurrentAction = null };
+                warCharacter = new WarCharacter { Id = idWarCharacter, Name = warCharacterName, RpId = Int32.Parse(RolePlayManager.currentRolePlay.Id.Substring(2)), ListOfPowerPerName = new List<string> { "default" }, CurrentAction = null };
                 RolePlayManager.currentRolePlay.WarCharacterDictionnary.Add(warCharacter.Id, warCharacter);
             }
         }

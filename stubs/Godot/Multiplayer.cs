@@ -93,7 +93,7 @@ namespace Godot
                 info.Invoke(node, args.Select((a, i) => a == null || parameters[i].ParameterType.IsInstanceOfType(a) ? a
                     : Convert.ChangeType(a, parameters[i].ParameterType)).ToArray());
             }
-            catch (TargetInvocationException e) { throw e.InnerException; }
+            catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
             finally { remoteSender = 0; }
         }
     }
@@ -179,8 +179,9 @@ namespace Godot
                 bool first = uniqueId == 0;
                 try
                 {
-                    for (string line; (line = reader.ReadLine()) != null;)
+                    for (string read; (read = reader.ReadLine()) != null;)
                     {
+                        string line = read;
                         if (first)
                         {
                             uniqueId = int.Parse(line);

@@ -42,7 +42,10 @@ namespace Godot
             context.RunPending();
             Guard(Multiplayer.Poll);
             while (!quit && DateTime.Now >= waitUntil && commands.TryDequeue(out var command))
-                Guard(() => Execute(command));
+            {
+                try { Execute(command); }
+                catch (Exception e) { GD.PrintErr(command + ": " + e.Message); }
+            }
             foreach (var node in Root.Walk().Where(n => n.processing)) Guard(() => node._Process(delta));
             foreach (var node in queuedForFree.ToArray()) node.GetParent()?.RemoveChild(node);
             queuedForFree.Clear();
@@ -121,9 +124,9 @@ namespace Godot
                         .First(m => m.Name == name && m.GetParameters().Count(p => !p.IsOptional) <= args.Count - 2 && m.GetParameters().Length >= args.Count - 2);
                     var parameters = method.GetParameters();
                     var values = parameters.Select((p, i) => i + 2 < args.Count ? ConvertTo(args[i + 2], p.ParameterType) : p.DefaultValue).ToArray();
-                    object result;
+                    object result = null;
                     try { result = method.Invoke(target, values); }
-                    catch (TargetInvocationException e) { throw e.InnerException; }
+                    catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
                     if (method.ReturnType != typeof(void) && result is not System.Threading.Tasks.Task)
                         Console.Out.WriteLine(args[1] + " -> " + Show(result));
                     break;
