@@ -219,6 +219,12 @@ namespace Godot
             }
         }
 
+        public void Close()
+        {
+            listener?.Stop();
+            foreach (var id in connections.Keys) DisconnectPeer(id);
+        }
+
         internal override void Poll()
         {
             while (inbox.TryDequeue(out var action))

@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using System.Linq;
+using Godot;
+using SimpleJSON;
+using Xunit;
+
+// The rules that the jobs rest on, on in-memory data: no services needed.
+public class RuleTests
+{
+    private static GameCharacterData Enabled()
+    {
+        RolePlayManager.currentRolePlay = Seed.RolePlay();
+        var character = Seed.Character();
+        new NetworkManager().UpdateStatsModifiers(character);
+        return character;
+    }
+
+    [Fact]
+    public void BaseChangeMovesBarByWholeStepsAndCheckAndReplacesTheRuleBonus()
+    {
+        var character = Enabled();
+        var strength = character.StatDictionnary["0S1"];
+        var agility = character.StatDictionnary["0S2"];
+        var dodge = character.SubStatDictionnary["SB6"];
+        Assert.Equal(1, character.BarDictionnary["0B3"].MaxModifiers); // 6 / 4 steps
+        Assert.Equal(3, agility.ModifiersCheck);                       // 6 / 2 steps
+        Assert.Equal(3, dodge.Base);                                   // rule curve at 3
+
+        strength.Base = 9;
+        Assert.Equal(2, character.BarDictionnary["0B3"].MaxModifiers);
+        Assert.Equal(22, character.BarDictionnary["0B3"].MaxTotal);
+        Assert.Equal(4, agility.ModifiersCheck);
+        Assert.Equal(4, agility.TotalCheck);
+
+        agility.Base = 5;
+        agility.Base = 6;
+        Assert.Equal(10, dodge.Base);
+        Assert.Equal(10, dodge.Total);
+        Assert.Equal(10, Assert.Single(dodge.SubStatModifierDictionnary).Value.ModifierNumber);
+        Assert.Same(character.SubStatDictionnary["SB5"], strength.playerSubstatHUDLink);
+    }
+
+    [Fact]
+    public void CharacterSurvivesZippedSerialization()
+    {
+        var character = Enabled();
+        character.WarFieldDictionnary["1"] = new WarField { Id = "1", Name = "Pass", IdRightArmy = "1", IdLeftArmy = "2", OtherInfo = Seed.Json("{'whoCanSee': '*'}") };
+        string zipped = ((ISerializable)character).Serialize();
+        Assert.DoesNotContain("Aldric", zipped);
+
+        var copy = (GameCharacterData)ISerializable.Deserialize(zipped);
+        Assert.Equal("Aldric", copy.Name);
+        Assert.Equal(6, copy.StatDictionnary["0S1"].Base);
+        Assert.Equal(3, copy.SubStatDictionnary["SB6"].SubStatModifierDictionnary["rule10S2"].ModifierNumber);
+        Assert.Equal("\"SB6\"", copy.SubStatDictionnary["SB6"].SubStatModifierDictionnary["rule10S2"].SourceId);
+        Assert.True(copy.WarFieldDictionnary["1"].OtherInfo["whoCanSee"] == "*");
+        Assert.Throws<System.Runtime.Serialization.SerializationException>(() =>
+            ISerializable.Deserialize("{\"ObjectType\": \"NoSuchType\"}", isZiped: false));
+    }
+
+    [Fact]
+    public void FillObjectFieldsPrefixesParsesAndKeepsJson()
+    {
+        var connector = new DataConnector();
+        var stat = new StatData();
+        connector.FillObjectFields(stat, JSON.Parse("{\"id\": 1, \"name\": \"Strength\", \"order\": \"2\", \"effect\": {\"substatLink\": \"SB5\"}}").AsObject);
+        Assert.Equal("0S1", stat.Id);
+        Assert.Equal(2, stat.Index);
+        Assert.True(stat.OtherInfo["substatLink"] == "SB5");
+
+        var bar = new PlayerBar();
+        connector.FillObjectFields(bar, JSON.Parse("{\"statId\": \"3\", \"currentValue\": 20, \"baseMax\": null}").AsObject);
+        Assert.Equal("0B3", bar.Id);
+        Assert.Equal(20, bar.CurrentValue);
+        Assert.Equal(0, bar.MaxBase);
+
+        var where = (TableAttribute)typeof(RolePlayData).GetProperty("StatDictionnary").GetCustomAttributes(typeof(TableAttribute), false)[0];
+        Assert.Equal(new Dictionary<string, string> { ["idRolePlay"] = "[id]", ["statType"] = "Stat" }, where.parameters);
+    }
+
+    [Fact]
+    public void TwoRoundBattleWithInitiativeAndRedirect()
+    {
+        RolePlayManager.currentRolePlay = Seed.RolePlay();
+        ServerUDP.instance = new ServerUDP();
+        var manager = new WarFieldBattleManager();
+        manager.StartBattle(new WarField { Id = "1", IdRightArmy = "1", IdLeftArmy = "2" });
+
+        var units = RolePlayManager.currentRolePlay.UnitDictionnary;
+        Assert.Equal(new[] { 9, 4, 5, 10, 5 }, units.Values.Select(u => u.Quantity));
+        Assert.Equal(new float[] { 2, 6, 4, 2, 1 }, units.Values.Select(u => u.Life));
+        Assert.Equal(5 * 1.9f, units["1"].Power);
+    }
+
+    [Fact]
+    public void AttackOverflowKillsWholeUnitsAndClampsAtZero()
+    {
+        RolePlayManager.currentRolePlay = Seed.RolePlay();
+        var guard = RolePlayManager.currentRolePlay.UnitDictionnary["2"];
+        new WarFieldBattleManager().AttackTarget(30, guard);   // 18 over a full life of 12
+        Assert.Equal((4, 6f), (guard.Quantity, guard.Life));
+        new WarFieldBattleManager().AttackTarget(1000, guard);
+        Assert.Equal(0, guard.Quantity);
+        Assert.Equal(0, guard.GetAttaque());
+    }
+
+    [Fact]
+    public void ForgeRollKeptUnderMaximumAndResetOver()
+    {
+        var tree = Game.Start();
+        Game.AddHud(tree);
+        var forge = (ForgemagieHUD)tree.Root.GetNode("HUD/ForgemagieHUD");
+        forge.TextEditMaxLevel.Text = "100";
+        forge.OptionButtonEpiquePreci.Text = "Strenght";
+        forge.ChangeValue("Epic");
+        int level = int.Parse(forge.TextEditCurrentLevel.Text);
+        Assert.InRange(level, 3 + 2, 18 + 2);   // three d6 and the fee for two new stats
+        Assert.Equal(("1", "1", "100"), (forge.TextEditStrenght.Text, forge.TextEditAD.Text, forge.TextEditMaxLevel.Text));
+
+        forge.TextEditMaxLevel.Text = level.ToString();
+        forge.OptionButtonCommunRes.Text = "Life";
+        forge.ChangeValue("Common");
+        Assert.Equal(("0", "0", "0", "0"), (forge.TextEditCurrentLevel.Text, forge.TextEditMaxLevel.Text, forge.TextEditStrenght.Text, forge.TextEditLife.Text));
+    }
+
+    [Fact]
+    public void NewCharacterSqlTakesZeroForBlankAndNonNumericStats()
+    {
+        var tree = Game.Start();
+        RolePlayManager.currentRolePlay = Seed.RolePlay();
+        ClientUDP.instance.userIdInDB = 1;
+        ClientUDP.instance.gameCharacterName.Text = "Corwin \"the\" Bold";
+        NewCharacterScrollView.instance.CreationStatList();
+        var rows = NewCharacterScrollView.instance.playerStat.Cast<NewCharacterStatScrollItem>().ToList();
+        rows[0].statNumber.Text = "";
+        rows[1].statNumber.Text = "abc";
+
+        string sql = ClientUDP.instance.SQLNewCharacter(NewCharacterScrollView.instance.playerStat);
+        Assert.Contains("values (\"Corwin \"\"the\"\" Bold\",0,0,1,null,0,1,1,0);", sql);
+        Assert.Contains("SELECT id,1,0, 0,", sql);
+        Assert.Contains("SELECT id,2,0, 0,", sql);
+        Assert.Equal(2, sql.Split("INSERT INTO PlayerSubStat").Length - 1);
+    }
+}
