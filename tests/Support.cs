@@ -68,7 +68,7 @@ public static class Game
             ["requeteSQL"] = sql, ["servername"] = config["mySQLserver"], ["username"] = config["username"],
             ["password"] = config["password"], ["dbname"] = config["dbname"],
         });
-        var response = client.PostAsync($"{config["http"]}://{config["api"]}/{config["path"]}/readSQL.php", form).Result;
+        var response = client.PostAsync($"{(string)config["http"]}://{(string)config["api"]}/{(string)config["path"]}/readSQL.php", form).Result;
         return JSON.Parse(response.Content.ReadAsStringAsync().Result);
     }
 

@@ -1,0 +1,82 @@
+using System.Linq;
+using Godot;
+using Xunit;
+
+// The start as host/ builds it: the server (job 1), log-in (job 2), estate editor (job 11), TCP (job 12).
+public class StartTests
+{
+    [Fact]
+    public void ServerLoadsWarFieldsAndCharacters()
+    {
+        Game.ResetDatabase();
+        SceneTree tree = null;
+        string output = Game.CaptureOutput(() =>
+        {
+            tree = Game.Start("--server");
+            tree.Until(() => ServerUDP.instance.ServerDataLoaded);
+        });
+        ((ENetMultiplayerPeer)tree.Multiplayer.MultiplayerPeer).Close();
+        Assert.Contains("SERVEUR LOADED", output);
+        Assert.True(NetworkManager.instance.isServer);
+        Assert.Equal("Northern Pass", ServerUDP.instance.WarFieldDictionnary["1"].Name);
+        var characters = ServerUDP.instance.GameCharacterDataDictionnary;
+        Assert.Equal(new[] { "0G1", "0G2" }, characters.Keys.OrderBy(k => k));
+        Assert.Equal(6, characters["0G1"].StatDictionnary["0S1"].Total);
+        Assert.Equal(1, characters["0G1"].BarDictionnary["0B3"].MaxModifiers);
+        tree.Until(() => characters.Values.All(c => c.statModifierFinish));
+        Assert.Contains("1", characters["0G2"].WarFieldDictionnary.Keys);
+    }
+
+    [Fact]
+    public void LogInRefusesAWrongPasswordAndListsTheCharacters()
+    {
+        using var server = HostProcess.Server();
+        var tree = Game.LogIn("alice", "wrong");
+        bool disconnected = false;
+        tree.Multiplayer.ServerDisconnected += () => disconnected = true;
+        tree.Until(() => disconnected);
+        Assert.Empty(ClientUDP.instance.listGameCharactersData);
+        Assert.True(((CanvasItem)ClientUDP.instance.loginpass).Visible);
+
+        tree = Game.LogIn("alice", "alice123");
+        tree.Until(() => CharacterScrollView.instance.characters.Count == 1);
+        Assert.Equal("Aldric", ((CharacterScrollItem)CharacterScrollView.instance.characters[0]).NameText.Text);
+        Assert.False(((CanvasItem)ClientUDP.instance.loginpass).Visible);
+        Assert.True(((CanvasItem)ClientUDP.instance.CharacterList).Visible);
+        Assert.Equal(1, ClientUDP.instance.userIdInDB);
+    }
+
+    [Fact]
+    public void EstateEditorLaysDirtAndPutsGrassBack()
+    {
+        var tree = Game.Start();
+        Game.AddHud(tree);
+        var estate = ((EstateEditor)tree.Root.GetNode("HUD/EstateEditor")).Estate;
+        int Terrain(int x, int y) => estate.GetCellTileData(0, new Vector2I(x, y))?.Terrain ?? -2;
+        Assert.Equal((0, 0, -1), (Terrain(2, 4), Terrain(4, 4), Terrain(3, 4)));
+        Assert.Equal(new Vector2I(12, 0), estate.GetCellAtlasCoords(0, new Vector2I(19, 19)));
+
+        tree.Command("click 56 72 left");    // cell (3, 4) of 16 x 16 tiles
+        tree.Frame();
+        Assert.Equal(0, Terrain(3, 4));
+        tree.Command("click 40 72 right");   // cell (2, 4)
+        tree.Frame();
+        Assert.Equal(new Vector2I(12, 0), estate.GetCellAtlasCoords(0, new Vector2I(2, 4)));
+        Assert.Equal(-1, Terrain(2, 4));
+    }
+
+    [Fact]
+    public void TcpServerListensAndTheClientConnects()
+    {
+        var tree = Game.Start();
+        string output = Game.CaptureOutput(() =>
+        {
+            tree.Root.GetNode<ServerTCP>("Main/ServerTCP").OnServerButtonPressed();
+            tree.Root.GetNode<ClientTCP>("Main/ClientTCP").OnClientButtonPressed();
+            tree.Root.GetNode<ServerTCP>("Main/ServerTCP").OnServerButtonPressed();
+        });
+        Assert.Contains("Serveur en attente de connexion sur le port3569", output);
+        Assert.Contains("client connecté sur le port :3569", output);
+        Assert.Contains("AlreadyInUse", output);
+    }
+}
