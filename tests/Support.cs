@@ -107,7 +107,8 @@ public sealed class HostProcess : IDisposable
     {
         Game.ResetDatabase();
         var server = new HostProcess("--server");
-        server.WaitFor("SERVEUR LOADED");
+        try { server.WaitFor("SERVEUR LOADED"); }
+        catch { server.Dispose(); throw; }
         return server;
     }
 
