@@ -150,6 +150,10 @@ public class JobTests
 
         Info.selectedCurrentActionGeneral.Text = "Defend";
         Assert.Contains("Already Somoene", Game.CaptureOutput(Info.ChooseBattleActionGeneral));
+
+        tree = Game.LogIn("bob", "bob123");   // the role-play, new war character included, still reaches a client
+        tree.Until(() => CharacterScrollView.instance.characters.Count == 1);
+        Assert.Equal("0G1", RolePlayManager.currentRolePlay.ArmyDictionnary["1"].IdGeneral);
     }
 
     [Fact]
