@@ -22,7 +22,6 @@ namespace Godot
         public event Action<long> PeerDisconnected;
         public event Action ConnectedToServer;
         public event Action ServerDisconnected;
-        public event Action ConnectionFailed;
 
         private MultiplayerPeer peer;
         private int remoteSender;
@@ -47,7 +46,6 @@ namespace Godot
                 case "PeerDisconnected": PeerDisconnected?.Invoke(id); break;
                 case "ConnectedToServer": ConnectedToServer?.Invoke(); break;
                 case "ServerDisconnected": ServerDisconnected?.Invoke(); break;
-                case "ConnectionFailed": ConnectionFailed?.Invoke(); break;
             }
         }
 
@@ -163,7 +161,7 @@ namespace Godot
             {
                 var client = new TcpClient();
                 try { client.Connect(address, port); }
-                catch (SocketException) { inbox.Enqueue(a => a.Raise("ConnectionFailed", 0)); return; }
+                catch (SocketException e) { GD.PrintErr("Connection to " + address + ":" + port + " failed: " + e.Message); return; }
                 connections[1] = client;
                 Listen(client, 1);
             }) { IsBackground = true }.Start();

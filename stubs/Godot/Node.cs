@@ -98,8 +98,6 @@ namespace Godot
 
         public void SetProcess(bool enable) => processing = enable;
         public void SetProcessInput(bool enable) => processingInput = enable;
-        public bool IsProcessing() => processing;
-        public bool IsProcessingInput() => processingInput;
 
         public Error RpcId(long peerId, string method, params object[] args) =>
             Multiplayer.Rpc(this, peerId, method, args ?? new object[] { null });
