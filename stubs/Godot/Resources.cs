@@ -58,13 +58,12 @@ namespace Godot
 
     public class TileData : GodotObject
     {
-        public int TerrainSet { get; set; } = -1;
         public int Terrain { get; set; } = -1;
     }
 
     public class TileMap : Node2D
     {
-        private record Cell(int SourceId, Vector2I AtlasCoords, int TerrainSet, int Terrain);
+        private record Cell(int SourceId, Vector2I AtlasCoords, int Terrain);
         private readonly Dictionary<(int, Vector2I), Cell> cells = new Dictionary<(int, Vector2I), Cell>();
 
         public TileSet TileSet { get; set; }
@@ -74,13 +73,13 @@ namespace Godot
         {
             var atlas = atlasCoords ?? new Vector2I(-1, -1);
             if (sourceId == -1 || atlas == new Vector2I(-1, -1)) cells.Remove((layer, coords));
-            else cells[(layer, coords)] = new Cell(sourceId, atlas, -1, -1);
+            else cells[(layer, coords)] = new Cell(sourceId, atlas, -1);
         }
 
         public void SetCellsTerrainConnect(int layer, Collections.Array<Vector2I> cellsToSet, int terrainSet, int terrain, bool ignoreEmptyTerrains = true)
         {
             foreach (var coords in cellsToSet)
-                cells[(layer, coords)] = new Cell(TileSet.GetSourceId(0), new Vector2I(0, 0), terrainSet, terrain);
+                cells[(layer, coords)] = new Cell(TileSet.GetSourceId(0), new Vector2I(0, 0), terrain);
         }
 
         public int GetCellSourceId(int layer, Vector2I coords, bool useProxies = false) =>
@@ -90,7 +89,7 @@ namespace Godot
             cells.TryGetValue((layer, coords), out var cell) ? cell.AtlasCoords : new Vector2I(-1, -1);
 
         public TileData GetCellTileData(int layer, Vector2I coords, bool useProxies = false) =>
-            cells.TryGetValue((layer, coords), out var cell) ? new TileData { TerrainSet = cell.TerrainSet, Terrain = cell.Terrain } : null;
+            cells.TryGetValue((layer, coords), out var cell) ? new TileData { Terrain = cell.Terrain } : null;
 
         public Vector2I LocalToMap(Vector2 localPosition) =>
             new Vector2I((int)Math.Floor(localPosition.X / TileSet.TileSize.X), (int)Math.Floor(localPosition.Y / TileSet.TileSize.Y));
