@@ -152,6 +152,8 @@ public partial class ClientUDP : Node
 		foreach(Node n in CharacterScrollView.instance.characters){
 			n.QueueFree();			
 		}
+		CharacterScrollView.instance.characters.Clear();
+		listGameCharactersData.Clear();
 		
 
 		GD.Print("wait");

@@ -14,12 +14,13 @@ public partial class NewCharacterScrollView : Node
     }
 
     /// <summary>
-    /// Builds one stat row per entry in StatDictionnary, in dictionary order. Calling it again adds
-    /// duplicate rows, because earlier rows are not removed.
+    /// Builds one stat row per entry in StatDictionnary, in dictionary order.
     /// </summary>
     public void CreationStatList()
     {
         GD.Print("creation Character list appeller");
+        foreach (Node row in playerStat) row.QueueFree();
+        playerStat.Clear();
         foreach (KeyValuePair<string, StatData> curStat in RolePlayManager.currentRolePlay.StatDictionnary)
         {
             PackedScene sceneToLoad = GD.Load<PackedScene>("res://Scenes/LoginScene/ClientHUD/Character/newCharacterStat.tscn");

@@ -9,29 +9,31 @@ public class JobTests
     private static WarInformationHUD Info => WarInformationHUD.instance;
 
     [Fact]
-    public void CreatedCharacterComesBackAndTheCountCheckRefusesMore()
+    public void CharactersCreatedInOneSessionComeBackOnceAndTheCountCheckRefusesFromFour()
     {
         using var server = HostProcess.Server();
         var tree = Game.LogIn("alice", "alice123");
         tree.Until(() => CharacterScrollView.instance.characters.Count == 1);
-        ClientUDP.instance.OnClickCreateNewCharacter();
-        Assert.True(((CanvasItem)ClientUDP.instance.CreationForm).Visible);
-        var rows = NewCharacterScrollView.instance.playerStat.Cast<NewCharacterStatScrollItem>().ToList();
-        Assert.Equal(new[] { "Strength", "Agility" }, rows.Select(r => r.statName.Text));
-        ClientUDP.instance.gameCharacterName.Text = "Corwin";
-        rows[0].statNumber.Text = "";
-        rows[1].statNumber.Text = "abc";
-        ClientUDP.instance.OnClickValidateCreateNewCharacter();
-        var listed = () => CharacterScrollView.instance.characters.Cast<CharacterScrollItem>().Where(c => c.IsInsideTree()).Select(c => c.NameText.Text).OrderBy(n => n);
-        tree.Until(() => listed().SequenceEqual(new[] { "Aldric", "Corwin" }));
-        Assert.True(((CanvasItem)ClientUDP.instance.CharacterList).Visible);
-        var stats = Game.Sql("SELECT s.base FROM PlayerStats s JOIN GameCharacters g ON g.id = s.gameCharacterId WHERE g.name = 'Corwin';");
-        Assert.Equal(new[] { 0, 0 }, stats.Linq().Select(r => r["base"].AsInt));
+        var names = new System.Collections.Generic.List<string> { "Aldric" };
+        foreach (var (name, strength, agility) in new[] { ("Corwin", "", "abc"), ("Dara", "2", "3"), ("Edda", "1", "1") })
+        {
+            ClientUDP.instance.OnClickCreateNewCharacter();
+            Assert.True(((CanvasItem)ClientUDP.instance.CreationForm).Visible);
+            var rows = NewCharacterScrollView.instance.playerStat.Cast<NewCharacterStatScrollItem>().ToList();
+            Assert.Equal(new[] { "Strength", "Agility" }, rows.Select(r => r.statName.Text));
+            ClientUDP.instance.gameCharacterName.Text = name;
+            rows[0].statNumber.Text = strength;
+            rows[1].statNumber.Text = agility;
+            ClientUDP.instance.OnClickValidateCreateNewCharacter();
+            names.Add(name);
+            tree.Until(() => CharacterScrollView.instance.characters.Cast<CharacterScrollItem>().Select(c => c.NameText.Text).OrderBy(n => n).SequenceEqual(names)
+                && ClientUDP.instance.listGameCharactersData.Count == names.Count);
+            Assert.True(((CanvasItem)ClientUDP.instance.CharacterList).Visible);
+        }
+        var stats = Game.Sql("SELECT g.name, s.statId, s.base FROM PlayerStats s JOIN GameCharacters g ON g.id = s.gameCharacterId WHERE g.name IN ('Corwin', 'Dara') ORDER BY g.name, s.statId;");
+        Assert.Equal(new[] { "Corwin 1 0", "Corwin 2 0", "Dara 1 2", "Dara 2 3" }, stats.Linq().Select(r => $"{(string)r["name"]} {r["statId"].AsInt} {r["base"].AsInt}"));
 
-        ClientUDP.instance.listGameCharactersData.Add(new GameCharacterData());   // a fourth character
-        int before = NewCharacterScrollView.instance.playerStat.Count;
-        ClientUDP.instance.OnClickCreateNewCharacter();
-        Assert.Equal(before, NewCharacterScrollView.instance.playerStat.Count);
+        ClientUDP.instance.OnClickCreateNewCharacter();   // a fifth character
         Assert.False(((CanvasItem)ClientUDP.instance.CreationForm).Visible);
     }
 

@@ -41,7 +41,7 @@ namespace Godot
             SynchronizationContext.SetSynchronizationContext(context);
             context.RunPending();
             Guard(Multiplayer.Poll);
-            while (!quit && DateTime.Now >= waitUntil && commands.TryDequeue(out var command))
+            if (!quit && DateTime.Now >= waitUntil && commands.TryDequeue(out var command))   // one typed line a frame
             {
                 try { Execute(command); }
                 catch (Exception e) { GD.PrintErr(command + ": " + e.Message); }
