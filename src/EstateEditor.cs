@@ -113,13 +113,13 @@ public partial class EstateEditor : Node
 	
 	/// <summary>
 	/// Each of the 8 neighbours is first reset to the grass atlas tile, then restored with its
-	/// saved source id, so the tiles around a removed cell get redrawn.
+	/// saved source id and atlas coordinates, so the tiles around a removed cell get redrawn.
 	/// </summary>
 	private void HandleSurroundingTiles(Vector2I centerCell)
 	{
 		var surroundingCells = GetSurroundingCells(centerCell);
 
-		var surroundingTiles = new System.Collections.Generic.Dictionary<Vector2I, int>();
+		var surroundingTiles = new System.Collections.Generic.Dictionary<Vector2I, (int, Vector2I)>();
 
 		foreach (var cell in surroundingCells)
 		{
@@ -127,16 +127,15 @@ public partial class EstateEditor : Node
 			var data = Estate.GetCellTileData(0, cell);
 			GD.Print(tileId);
 			GD.Print(data);
-			surroundingTiles[cell] = tileId;
+			surroundingTiles[cell] = (tileId, Estate.GetCellAtlasCoords(0, cell));
 			
 			Estate.SetCell(TERRAIN_SET_ID, cell, TileSetResource.GetSourceId(0), new Vector2I(12, 0));
 		}
 
 		foreach (var tile in surroundingTiles)
 		{
-			// This overload passes only the source id, so the neighbour's atlas coordinates and
-			// terrain peering are not restored.
-			Estate.SetCell(TERRAIN_SET_ID, tile.Key, tile.Value);
+			// The saved source id and atlas coordinates redraw the neighbour as it was.
+			Estate.SetCell(TERRAIN_SET_ID, tile.Key, tile.Value.Item1, tile.Value.Item2);
 		}
 		
 	}

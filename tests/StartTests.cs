@@ -63,6 +63,8 @@ public class StartTests
         tree.Frame();
         Assert.Equal(new Vector2I(12, 0), estate.GetCellAtlasCoords(0, new Vector2I(2, 4)));
         Assert.Equal(-1, Terrain(2, 4));
+        Assert.Equal(new Vector2I(0, 0), estate.GetCellAtlasCoords(0, new Vector2I(3, 4)));   // the neighbours stay: dirt
+        Assert.Equal(new Vector2I(12, 0), estate.GetCellAtlasCoords(0, new Vector2I(1, 3)));  // and grass
     }
 
     [Fact]
