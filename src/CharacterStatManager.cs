@@ -1,6 +1,7 @@
 using Godot;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 public partial class CharacterStatManager : Node
@@ -102,61 +103,49 @@ public partial class CharacterStatManager : Node
 
     public void OnClickSave()
     {
-        string request = WriteSQLInsertCharacterStat();
+        // The server checks the character is the sender's and writes its SQL (WriteSQLInsertCharacterStat).
         NetworkManager.instance.SaveYourGameCharacter(((ISerializable)ClientUDP.instance.currentGameCharacter).Serialize());
-        NetworkManager.instance.WriteSQL(request); //bizarrement plus un bizroute que ça passe par sql , plus performant mais avoir une task ultra simple posant quelques soucis dans sa realisation 
-        //perso - pour avanc mieux vaut rapide qu'optimal 
-       
     }
 
-    public string WriteSQLInsertCharacterStat()// creer lse datas à send au server pour l'affecter dans ta table du server 
+    public static List<(string, object[])> WriteSQLInsertCharacterStat(GameCharacterData character)// creer les requetes (valeurs en parametres) que le server lance pour ce personnage
     {
-        string result = "";
+        List<(string, object[])> result = new List<(string, object[])>();
+        string characterId = character.Id.Substring(2);
         //Stat
-        foreach (var stat in characterStats.Values) {
+        foreach (var playerStat in character.StatDictionnary.Values) {
            
-            StringBuilder sb = new StringBuilder();
-            sb.AppendFormat(@"UPDATE PlayerStats SET base = {0} WHERE gameCharacterId = {1} AND statId = {2};", (stat as StatListScrollItem).playerStat.Base, ClientUDP.instance.currentGameCharacter.Id.Substring(2), (stat as StatListScrollItem).playerStat.Id.Substring(2));
-            result += sb.ToString();
+            result.Add(("UPDATE PlayerStats SET base = ? WHERE gameCharacterId = ? AND statId = ?;", new object[] { playerStat.Base, characterId, playerStat.Id.Substring(2) }));
      
-            StringBuilder sbu = new StringBuilder();
-            sbu.AppendFormat(@"UPDATE PlayerStats SET baseCheck = {0} WHERE gameCharacterId = {1} AND statId = {2};", (stat as StatListScrollItem).playerStat.BaseCheck, ClientUDP.instance.currentGameCharacter.Id.Substring(2), (stat as StatListScrollItem).playerStat.Id.Substring(2));
-            result += sbu.ToString();
-            foreach (var statModif in (stat as StatListScrollItem).playerStat.StatModifierDictionnary.Values)
+            result.Add(("UPDATE PlayerStats SET baseCheck = ? WHERE gameCharacterId = ? AND statId = ?;", new object[] { playerStat.BaseCheck, characterId, playerStat.Id.Substring(2) }));
+            foreach (var statModif in playerStat.StatModifierDictionnary.Values)
             {
-                StringBuilder sbStatModif = new StringBuilder();
-                sbStatModif.AppendFormat(@"Insert into GameCharactersModifier (targetStatIdWithPrefix, gameCharacterId,statModifierName, sourceId, modifierNumber) Values ({0},{1},{2},{3},{4}) ON DUPLICATE KEY UPDATE sourceId={3}, modifierNumber={4} ;", SqlQuote((stat as StatListScrollItem).playerStat.Id), ClientUDP.instance.currentGameCharacter.Id.Substring(2), SqlQuote(statModif.Id), statModif.SourceId, statModif.ModifierNumber);
-                result += sbStatModif.ToString();
+                result.Add(("Insert into GameCharactersModifier (targetStatIdWithPrefix, gameCharacterId,statModifierName, sourceId, modifierNumber) Values (?,?,?,?,?) ON DUPLICATE KEY UPDATE sourceId=VALUES(sourceId), modifierNumber=VALUES(modifierNumber) ;", new object[] { playerStat.Id, characterId, statModif.Id, statModif.SourceId, statModif.ModifierNumber }));
             }
 
             //SubStat connection
-            StringBuilder sbSub = new StringBuilder();
-            sbSub.AppendFormat(@"UPDATE PlayerSubStat SET base = {0} WHERE gameCharacterId = {1} AND statId = {2};", (stat as StatListScrollItem).playerStat.playerSubstatHUDLink.Base, ClientUDP.instance.currentGameCharacter.Id.Substring(2), (stat as StatListScrollItem).playerStat.playerSubstatHUDLink.Id.Substring(2));
-            result += sbSub.ToString();
-            foreach (var subStatModif in (stat as StatListScrollItem).playerStat.playerSubstatHUDLink.SubStatModifierDictionnary.Values)
+            result.Add(("UPDATE PlayerSubStat SET base = ? WHERE gameCharacterId = ? AND statId = ?;", new object[] { playerStat.playerSubstatHUDLink.Base, characterId, playerStat.playerSubstatHUDLink.Id.Substring(2) }));
+            foreach (var subStatModif in playerStat.playerSubstatHUDLink.SubStatModifierDictionnary.Values)
             {
-                StringBuilder sbStatModif = new StringBuilder();
-                sbStatModif.AppendFormat(@"Insert into GameCharactersModifier (targetStatIdWithPrefix, gameCharacterId,statModifierName, sourceId, modifierNumber) Values ({0},{1},{2},{3},{4}) ON DUPLICATE KEY UPDATE sourceId={3}, modifierNumber={4} ;", SqlQuote((stat as StatListScrollItem).playerStat.playerSubstatHUDLink.Id), ClientUDP.instance.currentGameCharacter.Id.Substring(2), SqlQuote(subStatModif.Id), subStatModif.SourceId, subStatModif.ModifierNumber);
-                result += sbStatModif.ToString();
+                result.Add(("Insert into GameCharactersModifier (targetStatIdWithPrefix, gameCharacterId,statModifierName, sourceId, modifierNumber) Values (?,?,?,?,?) ON DUPLICATE KEY UPDATE sourceId=VALUES(sourceId), modifierNumber=VALUES(modifierNumber) ;", new object[] { playerStat.playerSubstatHUDLink.Id, characterId, subStatModif.Id, subStatModif.SourceId, subStatModif.ModifierNumber }));
             }
         }
 
         //Stuff
-        foreach (var sStat in stuffStats.Values) {
+        foreach (IPlayerStat sStat in character.StatDictionnary.Values.Concat<IPlayerStat>(character.SubStatDictionnary.Values)) {
             string table = "";
             string column = "";
             int stuffValue = 0;
 
-            if ((sStat as StuffStatScrollItem).playerStuffStat.StatType == StatType.Stat)
+            if (sStat.StatType == StatType.Stat)
             {
                 table = "PlayerStats";
                 column = "stuffCheck";
-                stuffValue = ((PlayerStats)(sStat as StuffStatScrollItem).playerStuffStat).StuffCheck;
-            } else if ((sStat as StuffStatScrollItem).playerStuffStat.StatType == StatType.SubStat)
+                stuffValue = ((PlayerStats)sStat).StuffCheck;
+            } else if (sStat.StatType == StatType.SubStat)
             {
                 table = "PlayerSubStat";
                 column = "stuff";
-                stuffValue = ((PlayerSubStat)(sStat as StuffStatScrollItem).playerStuffStat).Stuff;
+                stuffValue = ((PlayerSubStat)sStat).Stuff;
             } else
             {
                 GD.Print("no statype listed in the CharacterStatManager fonction WriteSQLInsertCharacterStat");
@@ -164,17 +153,13 @@ public partial class CharacterStatManager : Node
                 
 
             StringBuilder sb = new StringBuilder();
-            sb.AppendFormat(@"UPDATE {0} SET {1} = {2} WHERE gameCharacterId = {3} AND statId = {4};", table, column, stuffValue , ClientUDP.instance.currentGameCharacter.Id.Substring(2), (sStat as StuffStatScrollItem).playerStuffStat.Id.Substring(2));
-                result += sb.ToString();
+            sb.AppendFormat(@"UPDATE {0} SET {1} = ? WHERE gameCharacterId = ? AND statId = ?;", table, column);
+                result.Add((sb.ToString(), new object[] { stuffValue, characterId, sStat.Id.Substring(2) }));
 
         }
         return result;
     }
 
-    private static string SqlQuote(string value)
-    {
-        return "\"" + (value ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
-    }
 
 
 

@@ -2,6 +2,7 @@ using Godot;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -133,8 +134,8 @@ public partial class ClientUDP : Node
 		GD.Print("ValidateCreateNewCharacter");
 		Dictionary<string,Node> mappedStatistic = new Dictionary<string, Node>();
 
-		string sqlCommand = SQLNewCharacter(NewCharacterScrollView.instance.playerStat);
-		GD.Print(sqlCommand);
+		string[] statIds = NewCharacterScrollView.instance.playerStat.Select(stat => ((NewCharacterStatScrollItem)stat).statId).ToArray();
+		string[] statNumbers = NewCharacterScrollView.instance.playerStat.Select(stat => ((NewCharacterStatScrollItem)stat).statNumber.Text).ToArray();
 
 		CreationForm.SetProcess(false);
 		CreationForm.SetProcessInput(false);
@@ -144,7 +145,7 @@ public partial class ClientUDP : Node
 		CharacterList.SetProcessInput(true);
 		((CanvasItem)CharacterList).Visible = true;
 
-		NetworkManager.instance.WriteSQL(sqlCommand);
+		NetworkManager.instance.CreateNewCharacter(gameCharacterName.Text, statIds, statNumbers);
 		lazyTemporaryFonction();
 	}
 	private async Task lazyTemporaryFonction(){
@@ -162,38 +163,31 @@ public partial class ClientUDP : Node
 
 		NetworkManager.instance.AskForCharacter(userIdInDB);
 	}
-	private static string QuoteSQLString(string value){
-		return "\"" + (value ?? "").Replace("\"", "\"\"") + "\"";
-	}
-	public string SQLNewCharacter(List<Node> playerStats){
-		string stringQuery = "";
+	// The statements that create a character for that user, run by the server: values as parameters.
+	public List<(string, object[])> SQLNewCharacter(string name, int userIdInDB, string[] statIds, string[] statNumbers){
+		List<(string, object[])> stringQuery = new List<(string, object[])>();
 
 		//ADD NEW CHARACTER
-		StringBuilder sbGameCharacters = new StringBuilder();
-		string login = instance.login.Text;
-		sbGameCharacters.AppendFormat("INSERT INTO GameCharacters (name, money, timeUnit, userId, otherInfo, exp, level, rpId, isWarCharacter) values ({0},0,0,{1},null,0,1,{2},0);",
-		QuoteSQLString(gameCharacterName.Text), instance.userIdInDB, RolePlayManager.currentRolePlay.Id.Substring(2));
-		stringQuery += sbGameCharacters.ToString();
+		stringQuery.Add(("INSERT INTO GameCharacters (name, money, timeUnit, userId, otherInfo, exp, level, rpId, isWarCharacter) values (?,0,0,?,null,0,1,?,0);",
+		new object[] { name, userIdInDB, RolePlayManager.currentRolePlay.Id.Substring(2) }));
 
 		//ADD STAT
-    	foreach (Node stat in playerStats)
+		for (int i = 0; i < statIds.Length; i++)
 	    {
-			string statNumberText = ((NewCharacterStatScrollItem)stat).statNumber.Text;
+			string statNumberText = statNumbers[i];
 			if(statNumberText == "")
 			statNumberText = "0";
 			if(!double.TryParse(statNumberText, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
 			statNumberText = "0";
 		
-			StringBuilder sb = new StringBuilder();
-			sb.AppendFormat("INSERT INTO PlayerStats (gameCharacterId, statId, base, mj, stuff, bonus, baseCheck, mjCheck, stuffCheck,bonusCheck) SELECT id,{0},{1}, 0, 0, 0, 0, 0, 0, 0 FROM GameCharacters WHERE userId = {2} AND name = {3};",((NewCharacterStatScrollItem)stat).statId.Substring(2),statNumberText, instance.userIdInDB, QuoteSQLString(gameCharacterName.Text));
-			stringQuery += sb.ToString();
+			stringQuery.Add(("INSERT INTO PlayerStats (gameCharacterId, statId, base, mj, stuff, bonus, baseCheck, mjCheck, stuffCheck,bonusCheck) SELECT id,?,?, 0, 0, 0, 0, 0, 0, 0 FROM GameCharacters WHERE userId = ? AND name = ?;",
+			new object[] { statIds[i].Substring(2), statNumberText, userIdInDB, name }));
 			
 		}
 		foreach (SubStatData subStat in RolePlayManager.currentRolePlay.SubStatDictionnary.Values)
 		{
-			StringBuilder sbSubStat = new StringBuilder();
-			sbSubStat.AppendFormat("INSERT INTO PlayerSubStat (gameCharacterId, statId, base, mj, stuff, bonus) SELECT id,{0},0, 0, 0, 0 FROM GameCharacters WHERE userId = {1} AND name = {2};",subStat.Id.Substring(2), instance.userIdInDB, QuoteSQLString(gameCharacterName.Text));
-			stringQuery += sbSubStat.ToString();
+			stringQuery.Add(("INSERT INTO PlayerSubStat (gameCharacterId, statId, base, mj, stuff, bonus) SELECT id,?,0, 0, 0, 0 FROM GameCharacters WHERE userId = ? AND name = ?;",
+			new object[] { subStat.Id.Substring(2), userIdInDB, name }));
 		
 		}
 		

@@ -40,21 +40,25 @@ public partial class DataConnector : Node
     {
     }
 
-    public async Task ReadSQL(string requestSQL, Action<string> callback = null)
+    // With parameters, requestSQL is one statement whose ? take them in order.
+    public async Task ReadSQL(string requestSQL, Action<string> callback = null, params object[] parameters)
     {
-        await ReadSQLCoroutine(requestSQL, callback);
+        await ReadSQLCoroutine(requestSQL, callback, parameters);
     }
 
-    async Task ReadSQLCoroutine(string requeteSQL, Action<string> callback = null)
+    async Task ReadSQLCoroutine(string requeteSQL, Action<string> callback = null, object[] parameters = null)
     {
-        var formContent = new FormUrlEncodedContent(new[]
+        var formFields = new List<KeyValuePair<string, string>>
         {
                 new KeyValuePair<string, string>("requeteSQL", requeteSQL),
                 new KeyValuePair<string, string>("servername", mySQLserver),
                 new KeyValuePair<string, string>("username", username),
                 new KeyValuePair<string, string>("password", password),
                 new KeyValuePair<string, string>("dbname", dbname),
-        });
+        };
+        if (parameters != null && parameters.Length > 0)
+            formFields.Add(new KeyValuePair<string, string>("parameters", System.Text.Json.JsonSerializer.Serialize(parameters)));
+        var formContent = new FormUrlEncodedContent(formFields);
 
         string url = $"{http}://{api}/{path}/readSQL.php";
 

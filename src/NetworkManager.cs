@@ -127,7 +127,33 @@ public partial class NetworkManager : Node
     [Rpc(MultiplayerApi.RpcMode.AnyPeer, CallLocal = true, TransferMode = MultiplayerPeer.TransferModeEnum.Reliable)]
     public void CommandWriteSQL(string sql)
     {
+        // Only the server's own SQL runs: a peer's text is never executed.
+        if (Multiplayer.GetRemoteSenderId() != Multiplayer.GetUniqueId()) return;
         DataConnector.dataConnector.ReadSQL(sql);
+    }
+
+    // Runs the statements one after the other, each with its values as parameters.
+    public async Task WriteSQL(List<(string, object[])> statements)
+    {
+        foreach (var (sql, parameters) in statements)
+        {
+            await DataConnector.dataConnector.ReadSQL(sql, null, parameters);
+        }
+    }
+
+    public void CreateNewCharacter(string name, string[] statIds, string[] statNumbers)
+    {
+        RpcId(1, nameof(CommandCreateNewCharacter), name, statIds, statNumbers);
+    }
+
+    [Rpc(MultiplayerApi.RpcMode.AnyPeer, CallLocal = true, TransferMode = MultiplayerPeer.TransferModeEnum.Reliable)]
+    void CommandCreateNewCharacter(string name, string[] statIds, string[] statNumbers)
+    {
+        // The server writes the SQL, for the logged-in user who asks.
+        if (ServerUDP.instance.UserDictionnary.TryGetValue(Multiplayer.GetRemoteSenderId(), out User user))
+        {
+            WriteSQL(ClientUDP.instance.SQLNewCharacter(name, int.Parse(user.IdInDB), statIds, statNumbers));
+        }
     }
 
     public void CommandAskRolePlayData(int id)
@@ -167,9 +193,16 @@ public partial class NetworkManager : Node
 
 
     [Rpc(MultiplayerApi.RpcMode.AnyPeer, CallLocal = true, TransferMode = MultiplayerPeer.TransferModeEnum.Reliable)]
-    void CommandSaveYourGameCharactert(string GameCharacterData)
+    async void CommandSaveYourGameCharactert(string GameCharacterData)
     {
         GameCharacterData gameCharacterData = (GameCharacterData)ISerializable.Deserialize(GameCharacterData);
+        // Only a logged-in user's own character is saved.
+        string owned = "[]";
+        if (ServerUDP.instance.UserDictionnary.TryGetValue(Multiplayer.GetRemoteSenderId(), out User user))
+        {
+            await DataConnector.dataConnector.ReadSQL("SELECT id FROM GameCharacters WHERE id = ? AND userId = ?;", rows => owned = rows, gameCharacterData.Id.Substring(2), user.IdInDB);
+        }
+        if (JSON.Parse(owned).Count == 0) return;
         ServerUDP.instance.GameCharacterDataDictionnary[gameCharacterData.Id] = gameCharacterData;
         GD.Print(gameCharacterData.Name);
         foreach (var stat in gameCharacterData.StatDictionnary.Values)
@@ -182,6 +215,7 @@ public partial class NetworkManager : Node
             GD.Print("star equal total to : " + stat.Total);
             GD.Print("star modifiar count : " + stat.StatModifierDictionnary.Count);
         }
+        WriteSQL(CharacterStatManager.WriteSQLInsertCharacterStat(gameCharacterData));
     }
 
     public void SendUnitInfo(int id, string serializedUnitData)

@@ -317,22 +317,22 @@ public partial class PlayerStats : IPlayerStat, ISerializable, IDatabase
 			{
 				// The stored ModifierNumber is exactly what was applied, so the next call can
 				// subtract it back out.
-				StatModifier statModifier = new StatModifier(ruleId, rule[ruleName].ToString(), bonus);
+				StatModifier statModifier = new StatModifier(ruleId, rule[ruleName].Value, bonus);
 				((PlayerStats)statOut).StatModifierDictionnary.Add(ruleId, statModifier);
 			}
 			if (statOut.StatType == StatType.Bar)
 			{
-				BarModifier barModifier = new BarModifier(ruleId, rule[ruleName].ToString(), bonus);
+				BarModifier barModifier = new BarModifier(ruleId, rule[ruleName].Value, bonus);
 				((PlayerBar)statOut).BarModifierDictionnary.Add(ruleId, barModifier);
 			}
 			if (statOut.StatType == StatType.SpecialStat)
 			{
-				SpecialStatModifier specialStatModifier = new SpecialStatModifier(ruleId, rule[ruleName].ToString(), bonus);
+				SpecialStatModifier specialStatModifier = new SpecialStatModifier(ruleId, rule[ruleName].Value, bonus);
 				((PlayerSpecialStat)statOut).SpecialStatModifierDictionnary.Add(ruleId, specialStatModifier);
 			}
 			if (statOut.StatType == StatType.SubStat)
 			{
-				SubStatModifier subStatModifier = new SubStatModifier(ruleId, rule[ruleName].ToString(), bonus);
+				SubStatModifier subStatModifier = new SubStatModifier(ruleId, rule[ruleName].Value, bonus);
 				((PlayerSubStat)statOut).SubStatModifierDictionnary.Add(ruleId, subStatModifier);
 			}   	 
 		}

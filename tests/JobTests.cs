@@ -15,7 +15,7 @@ public class JobTests
         var tree = Game.LogIn("alice", "alice123");
         tree.Until(() => CharacterScrollView.instance.characters.Count == 1);
         var names = new System.Collections.Generic.List<string> { "Aldric" };
-        foreach (var (name, strength, agility) in new[] { ("Corwin", "", "abc"), ("Dara", "2", "3"), ("Edda", "1", "1") })
+        foreach (var (name, strength, agility) in new[] { ("Corwin", "", "abc"), ("Dara", "2", "3"), ("Edda \"the\" Bold\\", "1", "1") })
         {
             ClientUDP.instance.OnClickCreateNewCharacter();
             Assert.True(((CanvasItem)ClientUDP.instance.CreationForm).Visible);
@@ -89,8 +89,8 @@ public class JobTests
         ((StuffStatScrollItem)CharacterStatManager.instance.stuffStats["SB6"]).OnChangeStatStuffBonus("4");
         CharacterStatManager.instance.OnClickSave();
         server.WaitFor("star equal to : 9");
-        tree.Until(() => Game.Sql("SELECT base FROM PlayerStats WHERE gameCharacterId = 1 AND statId = 1;")[0]["base"].AsInt == 9);
-        Assert.Equal(4, Game.Sql("SELECT stuff FROM PlayerSubStat WHERE gameCharacterId = 1 AND statId = 6;")[0]["stuff"].AsInt);
+        tree.Until(() => Game.Sql("SELECT stuff FROM PlayerSubStat WHERE gameCharacterId = 1 AND statId = 6;")[0]["stuff"].AsInt == 4);   // the last statement
+        Assert.Equal(9, Game.Sql("SELECT base FROM PlayerStats WHERE gameCharacterId = 1 AND statId = 1;")[0]["base"].AsInt);
         Assert.Equal("SB6", (string)Game.Sql("SELECT sourceId FROM GameCharactersModifier WHERE statModifierName = 'rule10S2';")[0]["sourceId"]);
     }
 

@@ -52,7 +52,7 @@ public class RuleTests
         Assert.Equal("Aldric", copy.Name);
         Assert.Equal(6, copy.StatDictionnary["0S1"].Base);
         Assert.Equal(3, copy.SubStatDictionnary["SB6"].SubStatModifierDictionnary["rule10S2"].ModifierNumber);
-        Assert.Equal("\"SB6\"", copy.SubStatDictionnary["SB6"].SubStatModifierDictionnary["rule10S2"].SourceId);
+        Assert.Equal("SB6", copy.SubStatDictionnary["SB6"].SubStatModifierDictionnary["rule10S2"].SourceId);
         Assert.True(copy.WarFieldDictionnary["1"].OtherInfo["whoCanSee"] == "*");
         Assert.Throws<System.Runtime.Serialization.SerializationException>(() =>
             ISerializable.Deserialize("{\"ObjectType\": \"NoSuchType\"}", isZiped: false));
@@ -126,19 +126,12 @@ public class RuleTests
     [Fact]
     public void NewCharacterSqlTakesZeroForBlankAndNonNumericStats()
     {
-        var tree = Game.Start();
+        Game.Start();
         RolePlayManager.currentRolePlay = Seed.RolePlay();
-        ClientUDP.instance.userIdInDB = 1;
-        ClientUDP.instance.gameCharacterName.Text = "Corwin \"the\" Bold";
-        NewCharacterScrollView.instance.CreationStatList();
-        var rows = NewCharacterScrollView.instance.playerStat.Cast<NewCharacterStatScrollItem>().ToList();
-        rows[0].statNumber.Text = "";
-        rows[1].statNumber.Text = "abc";
-
-        string sql = ClientUDP.instance.SQLNewCharacter(NewCharacterScrollView.instance.playerStat);
-        Assert.Contains("values (\"Corwin \"\"the\"\" Bold\",0,0,1,null,0,1,1,0);", sql);
-        Assert.Contains("SELECT id,1,0, 0,", sql);
-        Assert.Contains("SELECT id,2,0, 0,", sql);
-        Assert.Equal(2, sql.Split("INSERT INTO PlayerSubStat").Length - 1);
+        var sql = ClientUDP.instance.SQLNewCharacter("Corwin \"the\" Bold", 1, new[] { "0S1", "0S2" }, new[] { "", "abc" });
+        Assert.Equal(new object[] { "Corwin \"the\" Bold", 1, "1" }, sql[0].Item2);
+        Assert.Equal(new object[] { "1", "0", 1, "Corwin \"the\" Bold" }, sql[1].Item2);
+        Assert.Equal(new object[] { "2", "0", 1, "Corwin \"the\" Bold" }, sql[2].Item2);
+        Assert.Equal(2, sql.Count(s => s.Item1.StartsWith("INSERT INTO PlayerSubStat")));
     }
 }

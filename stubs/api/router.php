@@ -2,7 +2,8 @@
 // Stand-in for the game's PHP web API (not in the project), run by
 // `php -S 127.0.0.1:8765 stubs/api/router.php` over MariaDB. Each call is a form POST carrying the
 // database login (servername, username, password, dbname) and its own fields:
-//   {path}/readSQL.php   requeteSQL: runs every statement it is given, as given
+//   {path}/readSQL.php   requeteSQL: runs every statement it is given, as given; with parameters
+//                        (a JSON array), one statement whose ? take them
 //   {path}/Users.php     login: that user's rows
 //   unityPHP/{Endpoint}.php: the endpoint's rows, filtered by its fields (values as parameters)
 // JSON text columns are sent as JSON; an SQL error answers 500 with its message, an unknown endpoint 404.
@@ -52,6 +53,11 @@ try {
     $db = new mysqli($_POST['servername'] ?? '', $_POST['username'] ?? '', $_POST['password'] ?? '', $_POST['dbname'] ?? '');
     $db->set_charset('utf8mb4');
     if ($endpoint === 'readSQL') {
+        if (isset($_POST['parameters'])) {
+            $result = $db->execute_query($_POST['requeteSQL'] ?? '', json_decode($_POST['parameters']));
+            answer($result === true ? [] : $result->fetch_all(MYSQLI_ASSOC));
+            return;
+        }
         $rows = [];
         $db->multi_query($_POST['requeteSQL'] ?? '');
         do {
