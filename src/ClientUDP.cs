@@ -39,6 +39,10 @@ public partial class ClientUDP : Node
 	private void CreateClient(string address,int port)
 	{
 		NetworkManager.instance.tempName = "client";
+		// A press after a failed connection does not add the handlers twice.
+		this.Multiplayer.PeerConnected -= PeerConnected;
+		this.Multiplayer.ConnectedToServer -= ConnectedToServer;
+		this.Multiplayer.ServerDisconnected -= DisconnectedToServer;
 		this.Multiplayer.PeerConnected += PeerConnected;
 		this.Multiplayer.ConnectedToServer += ConnectedToServer;
 		this.Multiplayer.ServerDisconnected += DisconnectedToServer;

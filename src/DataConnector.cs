@@ -229,17 +229,24 @@ public partial class DataConnector : Node
         }
     }
 
-    public void FillDictionaryFromApi<T>(IDictionary<string, T> dic, string endpointName, Dictionary<string, string> parameters, object item, string propertyName) where T : IDatabase, new()
+    public async void FillDictionaryFromApi<T>(IDictionary<string, T> dic, string endpointName, Dictionary<string, string> parameters, object item, string propertyName) where T : IDatabase, new()
     {
-
-        CallApi<T>(endpointName, parameters, results =>
+        // The property stops loading even when the call fails or throws, so the parent does not
+        // wait for ever; a failure is printed (the error answer) or thrown on.
+        try
         {
-            foreach (var result in results)
+            await CallApi<T>(endpointName, parameters, results =>
             {
-                dic.Add(result.Id, result);
-            }
+                foreach (var result in results)
+                {
+                    dic.Add(result.Id, result);
+                }
+            });
+        }
+        finally
+        {
             IDatabase.PropertiesLoading[item].Remove(propertyName);
-        });
+        }
     }
 
     public object JSONNodeToObject(SimpleJSON.JSONNode node, Type type)

@@ -59,7 +59,7 @@ public class GameCharacterData : IDatabase, ISerializable
             _ => throw new System.ArgumentException("Invalid Stat ID"),
         };
     }
-    public List<string> SerializableAttributes => new List<string> { "Id", "Name", "StatDictionnary", "BarDictionnary", "SubStatDictionnary", "SpecialStatDictionnary", "PropertyDictionnary", "Level", "Exp", "WarFieldDictionnary", "IsWarCharacter" };
+    public List<string> SerializableAttributes => new List<string> { "Id", "Name", "Money", "StatDictionnary", "BarDictionnary", "SubStatDictionnary", "SpecialStatDictionnary", "PropertyDictionnary", "Level", "Exp", "WarFieldDictionnary", "IsWarCharacter" };
 }
 #endregion
 
@@ -211,7 +211,8 @@ public class PlayerSpecialStat : IPlayerStat, ISerializable, IDatabase
 
     public void ApplyStatsModifiers(int newValue)
     {
-        this.SpecialStatModifierDictionnary = new Dictionary<string, SpecialStatModifier>();
+        if (this.SpecialStatModifierDictionnary is null)
+            this.SpecialStatModifierDictionnary = new Dictionary<string, SpecialStatModifier>();
     }
 }
 public class SpecialStatModifier : ISerializable, IDatabase

@@ -93,13 +93,11 @@ public partial class EstateEditor : Node
 				break;
 			case "Dirt":
 				
-				var terrainMode = (int)TileSetResource.GetTerrainSetMode(TERRAIN_SET_ID); 
-				
 				Godot.Collections.Array<Vector2I> cells = new Godot.Collections.Array<Vector2I> { position };
 				
 				// Connect mode with ignoreEmptyTerrains set to true lets a single dirt cell join
 				// the dirt tiles next to it.
-				Estate.SetCellsTerrainConnect(TERRAIN_SET_ID, cells, terrainMode, 0, true);
+				Estate.SetCellsTerrainConnect(TERRAIN_SET_ID, cells, TERRAIN_SET_ID, 0, true);
 				break;
 		}
 	}

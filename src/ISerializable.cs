@@ -69,10 +69,10 @@ public interface ISerializable
             return (o as ISerializable).Serialize();
         }
 
-        if (o is IEnumerable<object>)
+        if (o is IList)
         {
             JSONArray jsonArray = new JSONArray();
-            foreach (object item in (o as IEnumerable<object>))
+            foreach (object item in (o as IList))
             {
                 jsonArray.Add(ObjectToJSONNode(item));
             }
@@ -161,6 +161,11 @@ public interface ISerializable
             return node.AsBool;
         }
 
+        if (type.IsEnum)
+        {
+            return Enum.Parse(type, (string)node);
+        }
+
         if (typeof(JSONObject).IsAssignableFrom(type))
         {
             return node.AsObject;
@@ -173,7 +178,7 @@ public interface ISerializable
 
         if (typeof(ISerializable).IsAssignableFrom(type))
         {
-            return Deserialize((string)node);
+            return (string)node == null ? null : Deserialize((string)node);
         }
 
         if (typeof(IList).IsAssignableFrom(type))
@@ -192,11 +197,13 @@ public interface ISerializable
         if (typeof(IDictionary).IsAssignableFrom(type))
         {
             Type objectType = type.GetGenericArguments()[1];
+            Type keyType = type.GetGenericArguments()[0];
             IDictionary dictionary = (IDictionary)Activator.CreateInstance(type);
 
             foreach (KeyValuePair<string, JSONNode> innerNode in node.AsObject)
             {
-                dictionary.Add(innerNode.Key, JSONNodeToObject(innerNode.Value, objectType));
+                object key = keyType.IsEnum ? Enum.Parse(keyType, innerNode.Key) : Convert.ChangeType(innerNode.Key, keyType, System.Globalization.CultureInfo.InvariantCulture);
+                dictionary.Add(key, JSONNodeToObject(innerNode.Value, objectType));
             }
             return dictionary;
         }

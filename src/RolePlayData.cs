@@ -26,8 +26,7 @@ public partial class RolePlayData : ISerializable, IDatabase
         set
         {
             rule = value;
-            // Rule parsing runs on every assignment, and checkLevelDictionnary is never cleared,
-            // so assigning twice with checkLevel throws on a repeated key.
+            // Rule parsing runs on every assignment and starts from the defaults each time.
             RuleCreation(rule);
         }
     }
@@ -94,6 +93,9 @@ public partial class RolePlayData : ISerializable, IDatabase
 
     public void RuleCreation(JSONObject rule)
     {
+        checkLevelAccuracy = false;
+        criticalRule = false;
+        checkLevelDictionnary.Clear();
 
         if (rule.HasKey("accuracy"))
         {

@@ -29,7 +29,7 @@ public partial class ServerTCP : Node
 
             // Écouter les événements
             clientdisconnect += OnClientDisconnected;
-            clientconnect += OnClientDisconnected;
+            clientconnect += OnClientConnected;
         }
         else
         {

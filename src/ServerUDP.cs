@@ -85,7 +85,8 @@ public partial class ServerUDP : Node
     {
         await WaitForSingletonStart();
         
-        DataConnector.dataConnector.CallApi<WarField>("WarField", new Dictionary<string, string> { { "idRolePlay", RolePlayManager.currentRolePlay.Id.Substring(2) } }, (warfields) =>
+        // The war fields are in before the characters that list the ones they can see.
+        await DataConnector.dataConnector.CallApi<WarField>("WarField", new Dictionary<string, string> { { "idRolePlay", RolePlayManager.currentRolePlay.Id.Substring(2) } }, (warfields) =>
         {
             foreach (WarField warfield in warfields)
             {
@@ -129,6 +130,7 @@ public partial class ServerUDP : Node
                         }
                         
                     }
+                    NetworkManager.instance.UpdateStatsModifiers(gameChareacter);
                     gameChareacter.statModifierFinish = true;
                     //remplire le local warfield dictionnary du personnage avec les warfield qu'il peu voir 
                     foreach (WarField warfield in this.WarFieldDictionnary.Values)
@@ -140,7 +142,6 @@ public partial class ServerUDP : Node
                         }
                     }
                 });
-                NetworkManager.instance.UpdateStatsModifiers(gameChareacter);
                 GameCharacterDataDictionnary.Add(gameChareacter.Id, gameChareacter);
             }
             serveurGameCharacterDataLoaded = true;

@@ -242,8 +242,8 @@ public partial class WarFieldBattleManager : Node
             unitOfHigher = RolePlayManager.currentRolePlay.UnitDictionnary[higherUnitBattalion.ListOfUnitsPerId[indexHigherUnit]];
             unitOfSmaller = RolePlayManager.currentRolePlay.UnitDictionnary[smallerUnitBattalion.ListOfUnitsPerId[indexSmallerUnit]];
 
-            // i is passed as the zone, so a unit with the Redirect keyword stores its own index in
-            // its battalion's list.
+            // i is passed as the zone. A unit with the Redirect keyword stores its own index in its
+            // battalion's list, which differs from the zone after a wrap or a skipped dead unit.
             StartUnitBattle(unitOfHigher, unitOfSmaller, higherUnitBattalion, smallerUnitBattalion, i);
 
             // Restores Power from GetAttaque after the fight, so any change made during a zone
@@ -264,6 +264,9 @@ public partial class WarFieldBattleManager : Node
 
         bool HigherInitiativ = false;
         bool SmallerInitiativ = false;
+        // Where each unit stands in its battalion's list, as the redirects are kept.
+        int higherUnitIndex = HigherUnitBattalion.ListOfUnitsPerId.IndexOf(unitOfHigher.Id);
+        int smallerUnitIndex = SmallerUnitBattalion.ListOfUnitsPerId.IndexOf(unitOfSmaller.Id);
 
         UnitData HigherUnitData = RolePlayManager.currentRolePlay.UnitDataDictionnary[unitOfHigher.IdUnitData];
         UnitData SmallerUnitData = RolePlayManager.currentRolePlay.UnitDataDictionnary[unitOfSmaller.IdUnitData];
@@ -279,11 +282,11 @@ public partial class WarFieldBattleManager : Node
                     {
                         HigherInitiativ = true;
                     }
-                    // The redirect zone is set on the manager, not on the unit, so it stays active
+                    // The redirect index is set on the manager, not on the unit, so it stays active
                     // for the later unit zones of the same battalion pair.
                     if (value == "Redirect")
                     {
-                        HigherRedirect = unitBattleZone;
+                        HigherRedirect = higherUnitIndex;
                     }
                 }
             }
@@ -302,17 +305,23 @@ public partial class WarFieldBattleManager : Node
                     }
                     if (value == "Redirect")
                     {
-                        SmallerRedirect = unitBattleZone;
+                        SmallerRedirect = smallerUnitIndex;
                     }
                 }
             }
         }
 
+        // A redirect unit killed in an earlier zone no longer draws the attacks.
+        if (SmallerRedirect != -1 && RolePlayManager.currentRolePlay.UnitDictionnary[SmallerUnitBattalion.ListOfUnitsPerId[SmallerRedirect]].Quantity <= 0)
+            SmallerRedirect = -1;
+        if (HigherRedirect != -1 && RolePlayManager.currentRolePlay.UnitDictionnary[HigherUnitBattalion.ListOfUnitsPerId[HigherRedirect]].Quantity <= 0)
+            HigherRedirect = -1;
+
         Print("Initiativ");
         // Higher attack first
         if (HigherInitiativ)
         {
-            if (SmallerRedirect != -1 && SmallerRedirect != unitBattleZone)
+            if (SmallerRedirect != -1 && SmallerRedirect != smallerUnitIndex)
             {
                 Unit targetUnit = RolePlayManager.currentRolePlay.UnitDictionnary[SmallerUnitBattalion.ListOfUnitsPerId[SmallerRedirect]];
                 Print(targetUnit.Id + " Redirect for " + unitOfSmaller.Id);
@@ -332,7 +341,7 @@ public partial class WarFieldBattleManager : Node
         // Smaller attack first
         if (SmallerInitiativ)
         {
-            if (HigherRedirect != -1 && HigherRedirect != unitBattleZone)
+            if (HigherRedirect != -1 && HigherRedirect != higherUnitIndex)
             {
                 Unit targetUnit = RolePlayManager.currentRolePlay.UnitDictionnary[HigherUnitBattalion.ListOfUnitsPerId[HigherRedirect]];
                 Print(targetUnit?.ToString() + " Redirect for " + unitOfHigher.Id);
@@ -359,7 +368,7 @@ public partial class WarFieldBattleManager : Node
         // Units without initiativ attack in the normal battle.
         if (HigherInitiativ == false)
         {
-            if (SmallerRedirect != -1 && SmallerRedirect != unitBattleZone)
+            if (SmallerRedirect != -1 && SmallerRedirect != smallerUnitIndex)
             {
                 Unit targetUnit = RolePlayManager.currentRolePlay.UnitDictionnary[SmallerUnitBattalion.ListOfUnitsPerId[SmallerRedirect]];
                 Print(targetUnit.Id + " Redirect for " + unitOfSmaller.Id);
@@ -376,7 +385,7 @@ public partial class WarFieldBattleManager : Node
         }
         if (SmallerInitiativ == false)
         {
-            if (HigherRedirect != -1 && HigherRedirect != unitBattleZone)
+            if (HigherRedirect != -1 && HigherRedirect != higherUnitIndex)
             {
                 Unit targetUnit = RolePlayManager.currentRolePlay.UnitDictionnary[HigherUnitBattalion.ListOfUnitsPerId[HigherRedirect]];
                 Print(targetUnit?.ToString() + " Redirect for " + unitOfHigher.Id);
@@ -402,16 +411,17 @@ public partial class WarFieldBattleManager : Node
             Print(defender.Id + " are more than 0 : " + defender.Quantity + "quantity and have " + defender.Life + " life");
             int maxLife = defender.GetMaxLife();
             int potentialLife = (int)Math.Floor(-defender.Life + attackerPower);
-            if (defender.Life != maxLife && defender.Life < attackerPower)
+            // An attack over the current Life kills the front unit, wounded or not.
+            if (defender.Life < attackerPower)
             {
                 defender.Life = maxLife;
                 defender.Quantity -= 1;
             }
             // When the attack does not exceed the current Life, it only reduces Life and no unit
-            // is lost.
+            // is lost. Else the overflow kills whole units and wounds the next one.
             if (potentialLife > 0)
             {
-                defender.Life = potentialLife % maxLife;
+                defender.Life = maxLife - potentialLife % maxLife;
                 Print("life of " + defender.Id + " is " + defender.Life);
                 loseQuantity = potentialLife / maxLife;
             }

@@ -40,5 +40,13 @@ public class DataTests
         tree.Until(() => call.IsCompleted && sql.IsCompleted);
         Assert.False(called);
         Assert.True(call.IsCompletedSuccessfully && sql.IsCompletedSuccessfully);
+
+        Game.Sql("DROP TABLE PlayerSpecialStat;");   // a table of a character fails: the character still comes, without it
+        var characters = new List<GameCharacterData>();
+        DataConnector.dataConnector.CallApi<GameCharacterData>("GameCharacters", new Dictionary<string, string> { ["userId"] = "1" }, c => characters.AddRange(c));
+        tree.Until(() => characters.Count == 1);
+        Game.ResetDatabase();
+        Assert.Empty(characters[0].SpecialStatDictionnary);
+        Assert.Equal(2, characters[0].StatDictionnary.Count);
     }
 }

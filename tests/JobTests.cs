@@ -169,7 +169,7 @@ public class JobTests
         Assert.Equal("x10", Info.selectedUnitQuantity.Text);
         Info.ButtonStartBattle();
         tree.Until(() => Info.selectedUnitQuantity.Text == "x9");
-        Assert.Equal("Power : 9 Life : 2", Info.selectedUnitStat.Text);
+        Assert.Equal("Power : 9 Life : 9", Info.selectedUnitStat.Text);
         Assert.Equal(5, RolePlayManager.currentRolePlay.UnitDictionnary["5"].Quantity);
     }
 }

@@ -38,6 +38,23 @@ public class RuleTests
         Assert.Equal(10, dodge.Total);
         Assert.Equal(10, Assert.Single(dodge.SubStatModifierDictionnary).Value.ModifierNumber);
         Assert.Same(character.SubStatDictionnary["SB5"], strength.playerSubstatHUDLink);
+
+        var luck = character.SpecialStatDictionnary["ST7"];
+        luck.SpecialStatModifierDictionnary["luck"] = new SpecialStatModifier("luck", "ST7", 2);
+        luck.Base = 3;
+        Assert.Single(luck.SpecialStatModifierDictionnary);   // a new total keeps the modifiers
+    }
+
+    [Fact]
+    public void RuleAssignedAgainStartsFromTheDefaults()
+    {
+        var rp = Seed.RolePlay();
+        rp.Rule = Seed.Json("{'accuracy': {'rule': 'checkLevel', 'levelCheck': {'1': 5, '2': 10}, 'dice': 'd20', 'critical': 1}}");
+        rp.Rule = Seed.Json("{'accuracy': {'rule': 'checkLevel', 'levelCheck': {'1': 6}, 'dice': 'd6', 'critical': 0}}");
+        Assert.Equal(new Dictionary<string, int> { ["1"] = 6 }, rp.checkLevelDictionnary);
+        Assert.False(rp.criticalRule);
+        rp.Rule = Seed.Json("{}");
+        Assert.False(rp.checkLevelAccuracy);
     }
 
     [Fact]
@@ -50,12 +67,27 @@ public class RuleTests
 
         var copy = (GameCharacterData)ISerializable.Deserialize(zipped);
         Assert.Equal("Aldric", copy.Name);
+        Assert.Equal(100, copy.Money);
         Assert.Equal(6, copy.StatDictionnary["0S1"].Base);
         Assert.Equal(3, copy.SubStatDictionnary["SB6"].SubStatModifierDictionnary["rule10S2"].ModifierNumber);
         Assert.Equal("SB6", copy.SubStatDictionnary["SB6"].SubStatModifierDictionnary["rule10S2"].SourceId);
         Assert.True(copy.WarFieldDictionnary["1"].OtherInfo["whoCanSee"] == "*");
         Assert.Throws<System.Runtime.Serialization.SerializationException>(() =>
             ISerializable.Deserialize("{\"ObjectType\": \"NoSuchType\"}", isZiped: false));
+
+        var values = JSON.Parse(((ISerializable)new ValueLists { Levels = new List<int> { 1, 2 }, Types = new List<StatType> { StatType.Bar } }).Serialize(false));
+        Assert.Equal(new List<int> { 1, 2 }, ISerializable.JSONNodeToObject(values["Levels"], typeof(List<int>)));
+        Assert.Equal(new List<StatType> { StatType.Bar }, ISerializable.JSONNodeToObject(values["Types"], typeof(List<StatType>)));
+        Assert.Null(ISerializable.JSONNodeToObject(values["Unit"], typeof(Unit)));   // saved as null
+        Assert.Equal(new Dictionary<int, string> { [3] = "c" }, ISerializable.JSONNodeToObject(JSON.Parse("{\"3\": \"c\"}"), typeof(Dictionary<int, string>)));
+    }
+
+    private class ValueLists : ISerializable
+    {
+        public List<int> Levels { get; set; }
+        public List<StatType> Types { get; set; }
+        public Unit Unit { get; set; }
+        public List<string> SerializableAttributes => new List<string> { "Levels", "Types", "Unit" };
     }
 
     [Fact]
@@ -87,9 +119,22 @@ public class RuleTests
         manager.StartBattle(new WarField { Id = "1", IdRightArmy = "1", IdLeftArmy = "2" });
 
         var units = RolePlayManager.currentRolePlay.UnitDictionnary;
-        Assert.Equal(new[] { 9, 4, 5, 10, 5 }, units.Values.Select(u => u.Quantity));
-        Assert.Equal(new float[] { 2, 6, 4, 2, 1 }, units.Values.Select(u => u.Life));
+        Assert.Equal(new[] { 9, 4, 6, 9, 5 }, units.Values.Select(u => u.Quantity));
+        Assert.Equal(new float[] { 9, 6, 1, 2, 3 }, units.Values.Select(u => u.Life));
         Assert.Equal(5 * 1.9f, units["1"].Power);
+    }
+
+    [Fact]
+    public void RedirectFollowsTheUnitsPlaceInItsBattalionAndEndsWithItsDeath()
+    {
+        RolePlayManager.currentRolePlay = Seed.RolePlay();
+        var units = RolePlayManager.currentRolePlay.UnitDictionnary;
+        foreach (var id in new[] { "h1", "h2", "h3", "h4", "s" }) units[id] = new Unit { Id = id, IdUnitData = "3", Life = 8, Quantity = 10, Power = 6 };
+        units["g"] = new Unit { Id = "g", IdUnitData = "2", Life = 12, Quantity = 1, Power = 4.4f };
+        new WarFieldBattleManager().StartRoundBattalion(new Battalion { ListOfUnitsPerId = new List<string> { "h1", "h2", "h3", "h4" } },
+            new Battalion { ListOfUnitsPerId = new List<string> { "g", "s" } });
+        Assert.Equal(0, units["g"].Quantity);   // hit in zone 0, through its redirect in zone 1, killed in zone 2 (wrapped to it)
+        Assert.Equal((10, 2f), (units["s"].Quantity, units["s"].Life));   // zone 3 skips the dead guard: the soldier takes the hit
     }
 
     [Fact]
@@ -97,8 +142,10 @@ public class RuleTests
     {
         RolePlayManager.currentRolePlay = Seed.RolePlay();
         var guard = RolePlayManager.currentRolePlay.UnitDictionnary["2"];
-        new WarFieldBattleManager().AttackTarget(30, guard);   // 18 over a full life of 12
-        Assert.Equal((4, 6f), (guard.Quantity, guard.Life));
+        new WarFieldBattleManager().AttackTarget(30, guard);   // 12 kills the front unit, 12 the next, 6 wounds the third
+        Assert.Equal((3, 6f), (guard.Quantity, guard.Life));
+        new WarFieldBattleManager().AttackTarget(9, guard);    // 6 kills the wounded one, 3 wounds the next
+        Assert.Equal((2, 9f), (guard.Quantity, guard.Life));
         new WarFieldBattleManager().AttackTarget(1000, guard);
         Assert.Equal(0, guard.Quantity);
         Assert.Equal(0, guard.GetAttaque());

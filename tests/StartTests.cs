@@ -8,7 +8,8 @@ public class StartTests
     [Fact]
     public void ServerLoadsWarFieldsAndCharacters()
     {
-        Game.ResetDatabase();
+        Game.ResetDatabase();   // and the rows a save of Aldric leaves: the rule bonus in Dodge, and a modifier of Luck
+        Game.Sql("INSERT INTO GameCharactersModifier VALUES ('SB6', 1, 'rule10S2', 'SB6', 3), ('ST7', 1, 'luck', 'ST7', 2); UPDATE PlayerSubStat SET base = 3 WHERE gameCharacterId = 1 AND statId = 6;");
         SceneTree tree = null;
         string output = Game.CaptureOutput(() =>
         {
@@ -21,9 +22,11 @@ public class StartTests
         Assert.Equal("Northern Pass", ServerUDP.instance.WarFieldDictionnary["1"].Name);
         var characters = ServerUDP.instance.GameCharacterDataDictionnary;
         Assert.Equal(new[] { "0G1", "0G2" }, characters.Keys.OrderBy(k => k));
+        tree.Until(() => characters.Values.All(c => c.statModifierFinish));
         Assert.Equal(6, characters["0G1"].StatDictionnary["0S1"].Total);
         Assert.Equal(1, characters["0G1"].BarDictionnary["0B3"].MaxModifiers);
-        tree.Until(() => characters.Values.All(c => c.statModifierFinish));
+        Assert.Equal(3, characters["0G1"].SubStatDictionnary["SB6"].Base);   // the bonus once, not again on top
+        Assert.Single(characters["0G1"].SpecialStatDictionnary["ST7"].SpecialStatModifierDictionnary);
         Assert.Contains("1", characters["0G2"].WarFieldDictionnary.Keys);
     }
 

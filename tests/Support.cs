@@ -191,7 +191,7 @@ public static class Seed
     {
         return new GameCharacterData
         {
-            Id = "0G1", Name = "Aldric", Level = 1,
+            Id = "0G1", Name = "Aldric", Money = 100, Level = 1,
             StatDictionnary = new Dictionary<string, PlayerStats> { ["0S1"] = new PlayerStats { Id = "0S1", Base = 6 }, ["0S2"] = new PlayerStats { Id = "0S2", Base = 3 } },
             BarDictionnary = new Dictionary<string, PlayerBar> { ["0B3"] = new PlayerBar { Id = "0B3", CurrentValue = 20, MaxBase = 20 } },
             SubStatDictionnary = new Dictionary<string, PlayerSubStat> { ["SB5"] = new PlayerSubStat { Id = "SB5", Base = 1 }, ["SB6"] = new PlayerSubStat { Id = "SB6" } },

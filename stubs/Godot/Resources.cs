@@ -49,11 +49,8 @@ namespace Godot
 
     public class TileSet : Resource
     {
-        public enum TerrainMode { MatchCornersAndSides = 0, MatchCorners = 1, MatchSides = 2 }
-
         public Vector2I TileSize { get; set; } = new Vector2I(16, 16);
         public int GetSourceId(int index) => index;
-        public TerrainMode GetTerrainSetMode(int terrainSet) => TerrainMode.MatchCornersAndSides;
     }
 
     public class TileData : GodotObject
