@@ -411,14 +411,15 @@ public partial class WarFieldBattleManager : Node
             Print(defender.Id + " are more than 0 : " + defender.Quantity + "quantity and have " + defender.Life + " life");
             int maxLife = defender.GetMaxLife();
             int potentialLife = (int)Math.Floor(-defender.Life + attackerPower);
-            // An attack over the current Life kills the front unit, wounded or not.
-            if (defender.Life < attackerPower)
+            // An attack that passes the current Life by a whole point kills the front unit, wounded
+            // or not.
+            if (potentialLife > 0)
             {
                 defender.Life = maxLife;
                 defender.Quantity -= 1;
             }
-            // When the attack does not exceed the current Life, it only reduces Life and no unit
-            // is lost. Else the overflow kills whole units and wounds the next one.
+            // Then the overflow kills whole units and wounds the next one. A smaller attack only
+            // reduces Life (floored) and no unit is lost.
             if (potentialLife > 0)
             {
                 defender.Life = maxLife - potentialLife % maxLife;

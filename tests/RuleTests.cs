@@ -119,8 +119,8 @@ public class RuleTests
         manager.StartBattle(new WarField { Id = "1", IdRightArmy = "1", IdLeftArmy = "2" });
 
         var units = RolePlayManager.currentRolePlay.UnitDictionnary;
-        Assert.Equal(new[] { 9, 4, 6, 9, 5 }, units.Values.Select(u => u.Quantity));
-        Assert.Equal(new float[] { 9, 6, 1, 2, 3 }, units.Values.Select(u => u.Life));
+        Assert.Equal(new[] { 9, 5, 6, 9, 5 }, units.Values.Select(u => u.Quantity));
+        Assert.Equal(new float[] { 9, 0, 1, 2, 3 }, units.Values.Select(u => u.Life));
         Assert.Equal(5 * 1.9f, units["1"].Power);
     }
 
