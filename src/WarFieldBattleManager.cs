@@ -10,7 +10,7 @@ public partial class WarFieldBattleManager : Node
 	private Army rightArmy = null;
 	private Army leftArmy = null;
 	private Battalion higherBattalion = null;
-	private Battalion smallertBattalion = null;
+	private Battalion smallerBattalion = null;
 	private Unit unitOfHigher = null;
 	private Unit unitOfSmaller = null;
 	public int HigherRedirect = -1;
@@ -81,24 +81,22 @@ public partial class WarFieldBattleManager : Node
 
         Army higherArmy;
         Army smallerArmy;
-        int higherBattalionNumber = 0;
-        int smallerBattalionNumber = 0;
+        int smallerArmyBattalionCount = 0;
+        int higherArmyBattalionCount = 0;
         // On a tie in battalion count, the right army is treated as the higher one.
         if (rightArmy.ListOfBattalionPerId.Count >= leftArmy.ListOfBattalionPerId.Count)
         {
             higherArmy = rightArmy;
             smallerArmy = leftArmy;
-            // higherBattalionNumber receives leftArmy's count and smallerBattalionNumber receives
-            // rightArmy's count, the reverse of the armies chosen above.
-            higherBattalionNumber = leftArmy.ListOfBattalionPerId.Count;
-            smallerBattalionNumber = rightArmy.ListOfBattalionPerId.Count;
+            smallerArmyBattalionCount = leftArmy.ListOfBattalionPerId.Count;
+            higherArmyBattalionCount = rightArmy.ListOfBattalionPerId.Count;
         }
         else
         {
             higherArmy = leftArmy;
             smallerArmy = rightArmy;
-            higherBattalionNumber = rightArmy.ListOfBattalionPerId.Count;
-            smallerBattalionNumber = leftArmy.ListOfBattalionPerId.Count;
+            smallerArmyBattalionCount = rightArmy.ListOfBattalionPerId.Count;
+            higherArmyBattalionCount = leftArmy.ListOfBattalionPerId.Count;
         }
 
 
@@ -109,7 +107,7 @@ public partial class WarFieldBattleManager : Node
             Print("#### Battalion Zone " + i + " ####");
             int indexHigherArmy = i;
             int indexSmallerArmy = i;
-            if (higherBattalionNumber <= i)
+            if (smallerArmyBattalionCount <= i)
             {
                 indexSmallerArmy = 0;
             }
@@ -120,7 +118,7 @@ public partial class WarFieldBattleManager : Node
             while (RolePlayManager.currentRolePlay.BattalionDictionnary[higherArmy.ListOfBattalionPerId[indexHigherArmy]].BattalionPower() <= 0) 
             {
                 looper++; // To prevent the game from crashing
-                if (indexHigherArmy + 1 < smallerBattalionNumber)
+                if (indexHigherArmy + 1 < higherArmyBattalionCount)
                 {
                     indexHigherArmy++;
                 }
@@ -129,7 +127,7 @@ public partial class WarFieldBattleManager : Node
                     indexHigherArmy = 0;
                 }
 
-                if(looper > smallerBattalionNumber)
+                if(looper > higherArmyBattalionCount)
                 {
                     GD.Print("victory of high");
                     return;
@@ -139,7 +137,7 @@ public partial class WarFieldBattleManager : Node
             while (RolePlayManager.currentRolePlay.BattalionDictionnary[smallerArmy.ListOfBattalionPerId[indexSmallerArmy]].BattalionPower() <= 0) 
             {
                 looper++; //To prevent the game from crashing
-                if (indexSmallerArmy + 1 < higherBattalionNumber)
+                if (indexSmallerArmy + 1 < smallerArmyBattalionCount)
                 {
                     indexSmallerArmy++;
                 }
@@ -148,16 +146,16 @@ public partial class WarFieldBattleManager : Node
                     indexSmallerArmy = 0;
                 }
 
-                if(looper > higherBattalionNumber)
+                if(looper > smallerArmyBattalionCount)
                 {
                     GD.Print("victory of small");
                     return;
                 }
             }
             higherBattalion = RolePlayManager.currentRolePlay.BattalionDictionnary[higherArmy.ListOfBattalionPerId[indexHigherArmy]];
-            smallertBattalion = RolePlayManager.currentRolePlay.BattalionDictionnary[smallerArmy.ListOfBattalionPerId[indexSmallerArmy]];
+            smallerBattalion = RolePlayManager.currentRolePlay.BattalionDictionnary[smallerArmy.ListOfBattalionPerId[indexSmallerArmy]];
 
-            StartRoundBattalion(higherBattalion, smallertBattalion);
+            StartRoundBattalion(higherBattalion, smallerBattalion);
 
             // reinit the Redirect for the next Battle
             HigherRedirect = -1;
@@ -168,26 +166,26 @@ public partial class WarFieldBattleManager : Node
     } // void StartRoundArmy(WarField warField)
 
     // One of the round of round of battle
-    public void StartRoundBattalion(Battalion higherBattalion, Battalion smallertBattalion)
+    public void StartRoundBattalion(Battalion higherBattalion, Battalion smallerBattalion)
     {
         Battalion higherUnitBattalion;
         Battalion smallerUnitBattalion;
-        int higherUnitNumber = 0;
-        int smallerUnitNumber = 0;
+        int smallerBattalionUnitCount = 0;
+        int higherBattalionUnitCount = 0;
         // On a tie in unit count, the first argument is treated as the higher battalion.
-        if (higherBattalion.ListOfUnitsPerId.Count >= smallertBattalion.ListOfUnitsPerId.Count)
+        if (higherBattalion.ListOfUnitsPerId.Count >= smallerBattalion.ListOfUnitsPerId.Count)
         {
             higherUnitBattalion = higherBattalion;
-            smallerUnitBattalion = smallertBattalion;
-            higherUnitNumber = smallertBattalion.ListOfUnitsPerId.Count;
-            smallerUnitNumber = higherBattalion.ListOfUnitsPerId.Count;
+            smallerUnitBattalion = smallerBattalion;
+            smallerBattalionUnitCount = smallerBattalion.ListOfUnitsPerId.Count;
+            higherBattalionUnitCount = higherBattalion.ListOfUnitsPerId.Count;
         }
         else
         {
-            higherUnitBattalion = smallertBattalion;
+            higherUnitBattalion = smallerBattalion;
             smallerUnitBattalion = higherBattalion;
-            higherUnitNumber = higherBattalion.ListOfUnitsPerId.Count;
-            smallerUnitNumber = smallertBattalion.ListOfUnitsPerId.Count;
+            smallerBattalionUnitCount = higherBattalion.ListOfUnitsPerId.Count;
+            higherBattalionUnitCount = smallerBattalion.ListOfUnitsPerId.Count;
         }
 
 
@@ -196,7 +194,7 @@ public partial class WarFieldBattleManager : Node
             Print("## Unit Zone " + i + " ##");
             int indexHigherUnit = i;
             int indexSmallerUnit = i;
-            if (higherUnitNumber <= i)
+            if (smallerBattalionUnitCount <= i)
             {
                 indexSmallerUnit = 0;
             }
@@ -205,7 +203,7 @@ public partial class WarFieldBattleManager : Node
             while (RolePlayManager.currentRolePlay.UnitDictionnary[higherUnitBattalion.ListOfUnitsPerId[indexHigherUnit]].Quantity <= 0) 
             {
                 looper++; // To prevent the game from crashing
-                if (indexHigherUnit + 1 < smallerUnitNumber)
+                if (indexHigherUnit + 1 < higherBattalionUnitCount)
                 {
                     indexHigherUnit++;
                 }
@@ -214,7 +212,7 @@ public partial class WarFieldBattleManager : Node
                     indexHigherUnit = 0;
                 }
 
-                if(looper > smallerUnitNumber)
+                if(looper > higherBattalionUnitCount)
                 {
                     GD.Print("victory of high");
                     return;
@@ -224,7 +222,7 @@ public partial class WarFieldBattleManager : Node
             while (RolePlayManager.currentRolePlay.UnitDictionnary[smallerUnitBattalion.ListOfUnitsPerId[indexSmallerUnit]].Quantity <= 0) 
             {
                 looper++; //To prevent the game from crashing
-                if (indexSmallerUnit + 1 < higherUnitNumber)
+                if (indexSmallerUnit + 1 < smallerBattalionUnitCount)
                 {
                     indexSmallerUnit++;
                 }
@@ -233,7 +231,7 @@ public partial class WarFieldBattleManager : Node
                     indexSmallerUnit = 0;
                 }
 
-                if(looper > higherUnitNumber)
+                if(looper > smallerBattalionUnitCount)
                 {
                     GD.Print("victory of small");
                     return;
@@ -252,7 +250,7 @@ public partial class WarFieldBattleManager : Node
             unitOfSmaller.Power = unitOfSmaller.GetAttaque();
         }
 
-    } // void StartRoundBattalion(Battalion higherBattalion, Battalion smallertBattalion)
+    } // void StartRoundBattalion(Battalion higherBattalion, Battalion smallerBattalion)
 
     // the battle of 1 unit vs 1 unit
     public void StartUnitBattle(Unit unitOfHigher, Unit unitOfSmaller, Battalion HigherUnitBattalion, Battalion SmallerUnitBattalion, int unitBattleZone)
@@ -457,9 +455,9 @@ public partial class WarFieldBattleManager : Node
         foreach(string idOfBattalion in rightArmy.ListOfBattalionPerId)
         {
             Battalion b = RolePlayManager.currentRolePlay.BattalionDictionnary[idOfBattalion];
-            foreach(string idOfUnity in b.ListOfUnitsPerId)
+            foreach(string idOfUnit in b.ListOfUnitsPerId)
             {
-                Unit u = RolePlayManager.currentRolePlay.UnitDictionnary[idOfUnity];
+                Unit u = RolePlayManager.currentRolePlay.UnitDictionnary[idOfUnit];
                 if (u != null)
                 {
                     GD.Print(u.Id + " have : " + u.Life + "life and are " + u.Quantity);
@@ -470,9 +468,9 @@ public partial class WarFieldBattleManager : Node
         foreach(string idOfBattalion in leftArmy.ListOfBattalionPerId)
         {
             Battalion b = RolePlayManager.currentRolePlay.BattalionDictionnary[idOfBattalion];
-            foreach(string idOfUnity in b.ListOfUnitsPerId)
+            foreach(string idOfUnit in b.ListOfUnitsPerId)
             {
-                Unit u = RolePlayManager.currentRolePlay.UnitDictionnary[idOfUnity];
+                Unit u = RolePlayManager.currentRolePlay.UnitDictionnary[idOfUnit];
                 if (u != null)
                 {
                     GD.Print(u.Id + " have : " + u.Life + "life and are " + u.Quantity);

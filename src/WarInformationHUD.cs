@@ -153,7 +153,7 @@ public partial class WarInformationHUD : Node
     public string currentZone;
     public string currentPosition;
     public string currentUnitId;
-    public WarCharacter currentLieutneant;
+    public WarCharacter currentLieutenant;
 
 
     // General List
@@ -228,37 +228,36 @@ public partial class WarInformationHUD : Node
     public void BattalionArmyGenerator(Army rightArmy, Army leftArmy)
     {
 
-        Army armyWithMinNumber = null;
-        Army armyWithMaxNumber = null;
-        string MinNumberPosition = null;
-        int maxNumber = 0;
+        Army armyWithMoreBattalions = null;
+        Army armyWithFewerBattalions = null;
+        string fewerBattalionsPosition = null;
+        int fewerBattalionsCount = 0;
 
-        // The army with at least as many battalions as the other is stored in armyWithMinNumber,
-        // and the loop runs over its count. maxNumber holds the smaller count. MinNumberPosition
-        // names the side with fewer battalions, whose rows get padded. With right 5 and left 3:
+        // The loop runs over the count of the army with more battalions; the rows of the side with
+        // fewer battalions get padded. With right 5 and left 3:
         // five rows, left filled for i 0 to 2, rows 3 and 4 show "empty" on the left. On a tie the
         // right army drives the loop and no row is padded.
         if (rightArmy.ListOfBattalionPerId.Count >= leftArmy.ListOfBattalionPerId.Count)
         {
-            armyWithMinNumber = rightArmy;
-            armyWithMaxNumber = leftArmy;
-            MinNumberPosition = "left"; // position which give some space while instancing
-            maxNumber = leftArmy.ListOfBattalionPerId.Count;
+            armyWithMoreBattalions = rightArmy;
+            armyWithFewerBattalions = leftArmy;
+            fewerBattalionsPosition = "left"; // position which give some space while instancing
+            fewerBattalionsCount = leftArmy.ListOfBattalionPerId.Count;
 
         }
         else
         {
-            armyWithMinNumber = leftArmy;
-            armyWithMaxNumber = rightArmy;
-            MinNumberPosition = "right"; // position which give some space while instancing
-            maxNumber = rightArmy.ListOfBattalionPerId.Count;
+            armyWithMoreBattalions = leftArmy;
+            armyWithFewerBattalions = rightArmy;
+            fewerBattalionsPosition = "right"; // position which give some space while instancing
+            fewerBattalionsCount = rightArmy.ListOfBattalionPerId.Count;
 
 
         }
 
         // One row is instanced per index of the longer army, so every battalion of that army gets
         // a row even when the other side has run out.
-        for (int i = 0; i < armyWithMinNumber.ListOfBattalionPerId.Count; i++)
+        for (int i = 0; i < armyWithMoreBattalions.ListOfBattalionPerId.Count; i++)
         {
             // We Instanciate our Scene from the prefab
 
@@ -280,7 +279,7 @@ public partial class WarInformationHUD : Node
 
             // Right is the longer side here, so its battalion always exists at i. A missing id in
             // BattalionDictionnary throws rather than skipping the row.
-            if (MinNumberPosition == "left")
+            if (fewerBattalionsPosition == "left")
             {
                 // Unnamed battalions fall back to their index, e.g. the third becomes "Battalion
                 // 2".
@@ -301,7 +300,7 @@ public partial class WarInformationHUD : Node
 
                 // The shorter side is only read while i is below its count; past that,
                 // cteLeftBattalion stays null.
-                if (maxNumber > i)
+                if (fewerBattalionsCount > i)
                 {
                     cteLeftBattalion = RolePlayManager.currentRolePlay.BattalionDictionnary[leftArmy.ListOfBattalionPerId[i]];
                     if (cteLeftBattalion.Name != null)
@@ -322,7 +321,7 @@ public partial class WarInformationHUD : Node
             }
 
             // Mirror of the branch above with left as the longer side.
-            if (MinNumberPosition == "right")
+            if (fewerBattalionsPosition == "right")
             {
                 string leftName = "Battalion " + i.ToString();
                 string rightName = "Battalion " + i.ToString();
@@ -338,7 +337,7 @@ public partial class WarInformationHUD : Node
 
                 }
 
-                if (maxNumber > i)
+                if (fewerBattalionsCount > i)
                 {
                     cteRightBattalion = RolePlayManager.currentRolePlay.BattalionDictionnary[rightArmy.ListOfBattalionPerId[i]];
                     if (cteRightBattalion.Name != null)
@@ -378,14 +377,14 @@ public partial class WarInformationHUD : Node
             // For rows past the shorter army's count, the shorter side's name is reset and its
             // lieutenant slot hidden. This runs after CreateUnitListItem and so overrides anything
             // it showed there.
-            if (maxNumber <= i)
+            if (fewerBattalionsCount <= i)
             {
-                if (MinNumberPosition == "left")
+                if (fewerBattalionsPosition == "left")
                 {
                     armyBattalionItem.leftArmyName.Text = "empty";
                     armyBattalionItem.HideSpecifiqueLieutenant(armyBattalionItem.leftArmyLieutenant);
                 }
-                if (MinNumberPosition == "right")
+                if (fewerBattalionsPosition == "right")
                 {
                     armyBattalionItem.rightArmyName.Text = "empty";
                     armyBattalionItem.HideSpecifiqueLieutenant(armyBattalionItem.rightArmyLieutenant);
@@ -559,7 +558,7 @@ public partial class WarInformationHUD : Node
         currentPosition = position;
         // Kept so Refresh can reopen this panel on the same lieutenant; a null lieutenant shows
         // the empty slot.
-        currentLieutneant = warCharacter;
+        currentLieutenant = warCharacter;
 
         // We disable our all children of  informations and we enable the one we need
         foreach (var item in informationZone)
@@ -696,7 +695,7 @@ public partial class WarInformationHUD : Node
             BattalionRemover(-1, "clean");
 
             BattalionArmyGenerator(rightArmy, leftArmy);
-            LieutenantZone(currentPosition,currentLieutneant);
+            LieutenantZone(currentPosition,currentLieutenant);
         }
         if (currentZone == "Unit")
         {
