@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using static System.Net.Mime.MediaTypeNames;
 
 public partial class ServerUDP : Node
 {
@@ -98,60 +97,60 @@ public partial class ServerUDP : Node
         {
             GD.Print("WARNING will appealfor each game character the db you must change it in the futur");
             
-            foreach (GameCharacterData gameChareacter in gameCharacters)
+            foreach (GameCharacterData gameCharacter in gameCharacters)
             {
                 
-                DataConnector.dataConnector.CallApi<GameCharacterModifier>("GameCharactersModifier", new Dictionary<string, string> { { "gameCharacterId", gameChareacter.Id.Substring(2) } }, (gameCharacterModifier) =>
+                DataConnector.dataConnector.CallApi<GameCharacterModifier>("GameCharactersModifier", new Dictionary<string, string> { { "gameCharacterId", gameCharacter.Id.Substring(2) } }, (gameCharacterModifier) =>
                 {
                     //remplit la liste des modifier
                     foreach (GameCharacterModifier modifier in gameCharacterModifier)
                     {
-                        string statyTypeToSearh = modifier.TargetStatIdWithPrefix.Substring(0, 2);
+                        string statTypeToSearch = modifier.TargetStatIdWithPrefix.Substring(0, 2);
                         //parcourt la liste pour trouver les modifier et trouver de quel type ils sont et les transformers en vrais modifier et les ajouter au sousMoudules cibler dans le personnage
-                        if (statyTypeToSearh == "0S")
+                        if (statTypeToSearch == "0S")
                         {
                             StatModifier statModifier = new StatModifier(modifier.Id, modifier.SourceId, modifier.ModifierNumber);
-                            gameChareacter.StatDictionnary[modifier.TargetStatIdWithPrefix].StatModifierDictionnary.Add(statModifier.Id, statModifier);
+                            gameCharacter.StatDictionnary[modifier.TargetStatIdWithPrefix].StatModifierDictionnary.Add(statModifier.Id, statModifier);
                         }
-                        if (statyTypeToSearh == "0B")
+                        if (statTypeToSearch == "0B")
                         {
                             BarModifier barModifier = new BarModifier(modifier.Id, modifier.SourceId, modifier.ModifierNumber);
-                            gameChareacter.BarDictionnary[modifier.TargetStatIdWithPrefix].BarModifierDictionnary.Add(barModifier.Id, barModifier);
+                            gameCharacter.BarDictionnary[modifier.TargetStatIdWithPrefix].BarModifierDictionnary.Add(barModifier.Id, barModifier);
                         }
-                        if (statyTypeToSearh == "SB")
+                        if (statTypeToSearch == "SB")
                         {
                             SubStatModifier subStatModifier = new SubStatModifier(modifier.Id, modifier.SourceId, modifier.ModifierNumber);
-                            gameChareacter.SubStatDictionnary[modifier.TargetStatIdWithPrefix].SubStatModifierDictionnary.Add(subStatModifier.Id, subStatModifier);
+                            gameCharacter.SubStatDictionnary[modifier.TargetStatIdWithPrefix].SubStatModifierDictionnary.Add(subStatModifier.Id, subStatModifier);
                         }
-                        if (statyTypeToSearh == "ST")
+                        if (statTypeToSearch == "ST")
                         {
-                            SpecialStatModifier SpecialStatModifier = new SpecialStatModifier(modifier.Id, modifier.SourceId, modifier.ModifierNumber);
-                            gameChareacter.SpecialStatDictionnary[modifier.TargetStatIdWithPrefix].SpecialStatModifierDictionnary.Add(SpecialStatModifier.Id, SpecialStatModifier);
+                            SpecialStatModifier specialStatModifier = new SpecialStatModifier(modifier.Id, modifier.SourceId, modifier.ModifierNumber);
+                            gameCharacter.SpecialStatDictionnary[modifier.TargetStatIdWithPrefix].SpecialStatModifierDictionnary.Add(specialStatModifier.Id, specialStatModifier);
                         }
                         
                     }
-                    NetworkManager.instance.UpdateStatsModifiers(gameChareacter);
-                    gameChareacter.statModifierFinish = true;
+                    NetworkManager.instance.UpdateStatsModifiers(gameCharacter);
+                    gameCharacter.statModifierFinish = true;
                     //remplire le local warfield dictionnary du personnage avec les warfield qu'il peu voir 
                     foreach (WarField warfield in this.WarFieldDictionnary.Values)
                     {
                         // check ce que le personnage a dans son otherInfo 
                         if (warfield.OtherInfo["whoCanSee"] == "*")
                         {
-                            gameChareacter.WarFieldDictionnary.Add(warfield.Id, warfield);
+                            gameCharacter.WarFieldDictionnary.Add(warfield.Id, warfield);
                         }
                     }
                 });
-                GameCharacterDataDictionnary.Add(gameChareacter.Id, gameChareacter);
+                GameCharacterDataDictionnary.Add(gameCharacter.Id, gameCharacter);
             }
             serveurGameCharacterDataLoaded = true;
         });
 
 
         
-        WaitForServerDataLoadedt();
+        WaitForServerDataLoaded();
     }
-    private async Task WaitForServerDataLoadedt()
+    private async Task WaitForServerDataLoaded()
     {
 
         while (!serveurWarfieldLoaded || !serveurGameCharacterDataLoaded)
@@ -229,7 +228,7 @@ public partial class ServerUDP : Node
     public void AcceptConnection(int idInServer, int idInDb)
     {
         //sends character to front
-        AskForCharacter(idInDb, (int)idInServer);
+        AskForCharacter(idInDb, idInServer);
         GD.Print("connection successfull");
         NetworkManager.instance.AuthentificationSuccessfull(idInDb, idInServer);
     }
@@ -247,26 +246,26 @@ public partial class ServerUDP : Node
 
                         foreach (GameCharacterModifier modifier in gameCharacterModifier)
                         {
-                            string statyTypeToSearh = modifier.TargetStatIdWithPrefix.Substring(0, 2);
-                            if (statyTypeToSearh == "0S")
+                            string statTypeToSearch = modifier.TargetStatIdWithPrefix.Substring(0, 2);
+                            if (statTypeToSearch == "0S")
                             {
                                 StatModifier statModifier = new StatModifier(modifier.Id, modifier.SourceId, modifier.ModifierNumber);
                                 c.StatDictionnary[modifier.TargetStatIdWithPrefix].StatModifierDictionnary.Add(statModifier.Id, statModifier);
                             }
-                            if (statyTypeToSearh == "0B")
+                            if (statTypeToSearch == "0B")
                             {
                                 BarModifier barModifier = new BarModifier(modifier.Id, modifier.SourceId, modifier.ModifierNumber);
                                 c.BarDictionnary[modifier.TargetStatIdWithPrefix].BarModifierDictionnary.Add(barModifier.Id, barModifier);
                             }
-                            if (statyTypeToSearh == "SB")
+                            if (statTypeToSearch == "SB")
                             {
                                 SubStatModifier subStatModifier = new SubStatModifier(modifier.Id, modifier.SourceId, modifier.ModifierNumber);
                                 c.SubStatDictionnary[modifier.TargetStatIdWithPrefix].SubStatModifierDictionnary.Add(subStatModifier.Id, subStatModifier);
                             }
-                            if (statyTypeToSearh == "ST")
+                            if (statTypeToSearch == "ST")
                             {
-                                SpecialStatModifier SpecialStatModifier = new SpecialStatModifier(modifier.Id, modifier.SourceId, modifier.ModifierNumber);
-                                c.SpecialStatDictionnary[modifier.TargetStatIdWithPrefix].SpecialStatModifierDictionnary.Add(SpecialStatModifier.Id, SpecialStatModifier);
+                                SpecialStatModifier specialStatModifier = new SpecialStatModifier(modifier.Id, modifier.SourceId, modifier.ModifierNumber);
+                                c.SpecialStatDictionnary[modifier.TargetStatIdWithPrefix].SpecialStatModifierDictionnary.Add(specialStatModifier.Id, specialStatModifier);
                             }
                         }
                         c.statModifierFinish = true;
@@ -294,6 +293,6 @@ public partial class ServerUDP : Node
             await Task.Delay(100);
         }
         NetworkManager.instance.UpdateStatsModifiers(c);
-        NetworkManager.instance.SendCharacterList((int)idInServer, ((ISerializable)c).Serialize(true));
+        NetworkManager.instance.SendCharacterList(idInServer, ((ISerializable)c).Serialize(true));
     }
 }
