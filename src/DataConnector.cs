@@ -189,35 +189,35 @@ public partial class DataConnector : Node
                         throw new ArgumentException("Error in attribute definition");
 
                 }
-                else if (attribute is TableAttribute tabeAttribute)
+                else if (attribute is TableAttribute tableAttribute)
                 {
-                    var endpointName = tabeAttribute.endpointName;
-                    var funkyParameters = tabeAttribute.parameters;
+                    var endpointName = tableAttribute.endpointName;
+                    var templateParameters = tableAttribute.parameters;
                     var parameters = new Dictionary<string, string>();
-                    foreach (var funkyParameter in funkyParameters)
+                    foreach (var templateParameter in templateParameters)
                     {
-                        var parameter = funkyParameter.Value;
-                        foreach (Match match in Regex.Matches(funkyParameter.Value, @"\[([a-zA-Z]+)\]"))
+                        var parameter = templateParameter.Value;
+                        foreach (Match match in Regex.Matches(templateParameter.Value, @"\[([a-zA-Z]+)\]"))
                         {
                             parameter = parameter.Replace(match.Value, jsonObject[match.Groups[1].Value]);
                         }
-                        parameters[funkyParameter.Key] = parameter;
+                        parameters[templateParameter.Key] = parameter;
                     }
                     if (typeof(System.Collections.IDictionary).IsAssignableFrom(prop.PropertyType))
                     {
                         var dictionnary = (System.Collections.IDictionary)Activator.CreateInstance(prop.PropertyType);
                         prop.SetValue(item,dictionnary);
-                        Type arg2type = prop.PropertyType.GetGenericArguments()[1];
+                        Type valueType = prop.PropertyType.GetGenericArguments()[1];
                         MethodInfo generic = typeof(DataConnector).GetMethod("FillDictionaryFromApi");
                         MethodInfo method;
                         try
                         {
-                            method = generic.MakeGenericMethod(new[] { arg2type });
+                            method = generic.MakeGenericMethod(new[] { valueType });
                         }
                         catch
                         {
                             GD.PrintErr("FillDictionaryFromApi");
-                            GD.PrintErr(arg2type);
+                            GD.PrintErr(valueType);
                             throw;
                         }
                         IDatabase.PropertiesLoading[item].Add(prop.Name);
@@ -280,20 +280,19 @@ public partial class DataConnector : Node
             System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance(type);
             foreach (SimpleJSON.JSONNode jsonListElement in node.AsArray)
             {
-                SimpleJSON.JSONNode jsonElement = (SimpleJSON.JSONNode)jsonListElement;
-                list.Add(JSONNodeToObject(jsonElement, elementType));
+                list.Add(JSONNodeToObject(jsonListElement, elementType));
             }
             return list;
         }
         else if (typeof(System.Collections.IDictionary).IsAssignableFrom(type))
         {
             Type elementType = type.GetGenericArguments()[1];
-            System.Collections.IDictionary list = (System.Collections.IDictionary)Activator.CreateInstance(type);
+            System.Collections.IDictionary dictionary = (System.Collections.IDictionary)Activator.CreateInstance(type);
             foreach (KeyValuePair<string, SimpleJSON.JSONNode> jsonListElement in node.AsObject)
             {
-                list.Add(jsonListElement.Key, JSONNodeToObject(jsonListElement.Value, elementType));
+                dictionary.Add(jsonListElement.Key, JSONNodeToObject(jsonListElement.Value, elementType));
             }
-            return list;
+            return dictionary;
         }
         else
             throw new Exception("Impossible to deserialize object of class " + type);
