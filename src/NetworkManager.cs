@@ -62,15 +62,15 @@ public partial class NetworkManager : Node
     }
 
 
-    public void AuthentificationSuccessfull(int idIninDB, int id)
+    public void AuthentificationSuccessfull(int idInDB, int id)
     {
-        RpcId(id, nameof(TargetConnectionSuccessfull), idIninDB);
+        RpcId(id, nameof(TargetConnectionSuccessfull), idInDB);
     }
 
     [Rpc(MultiplayerApi.RpcMode.AnyPeer, CallLocal = true, TransferMode = MultiplayerPeer.TransferModeEnum.Reliable)]
-    public void TargetConnectionSuccessfull(int idIninDB)
+    public void TargetConnectionSuccessfull(int idInDB)
     {
-        ClientUDP.instance.userIdInDB = idIninDB;
+        ClientUDP.instance.userIdInDB = idInDB;
         ClientUDP.instance.ConnectionSuccessfull();
     }
 
@@ -224,11 +224,10 @@ public partial class NetworkManager : Node
     }
 
     [Rpc(MultiplayerApi.RpcMode.AnyPeer, CallLocal = true, TransferMode = MultiplayerPeer.TransferModeEnum.Reliable)]
-    void TargetRpcSendUnitInfo(string serializedListGameCharactersData)
+    void TargetRpcSendUnitInfo(string serializedUnitData)
     {
 
-        Dictionary<string, string> serializedUnitDictionnary = new Dictionary<string, string>();
-        serializedUnitDictionnary = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(serializedListGameCharactersData);
+        Dictionary<string, string> serializedUnitDictionnary = JsonSerializer.Deserialize<Dictionary<string, string>>(serializedUnitData);
         foreach (KeyValuePair<string, string> pair in serializedUnitDictionnary)
         {
             Unit unit = (Unit)ISerializable.Deserialize(pair.Value);
@@ -297,9 +296,9 @@ public partial class NetworkManager : Node
         string finalSqlString = "";
         if (warCharacter.Id.Substring(0, 2) == "0G")
         {
-            System.Text.StringBuilder sbIsLevelUpStat = new System.Text.StringBuilder();
-            sbIsLevelUpStat.AppendFormat(@"Update GameCharacters SET isWarCharacter=1 where id = {0} and rpId={1};", warCharacter.Id.Substring(2), RolePlayManager.currentRolePlay.Id.Substring(2));
-            finalSqlString += sbIsLevelUpStat.ToString();
+            System.Text.StringBuilder sbIsWarCharacter = new System.Text.StringBuilder();
+            sbIsWarCharacter.AppendFormat(@"Update GameCharacters SET isWarCharacter=1 where id = {0} and rpId={1};", warCharacter.Id.Substring(2), RolePlayManager.currentRolePlay.Id.Substring(2));
+            finalSqlString += sbIsWarCharacter.ToString();
         }
         System.Text.StringBuilder sbArmyGeneral = new System.Text.StringBuilder();
         sbArmyGeneral.AppendFormat(@"Update Army SET idGeneral={0} where id = {1} and rpId={2};", "\"" + warCharacter.Id + "\"", army.Id, RolePlayManager.currentRolePlay.Id.Substring(2));
