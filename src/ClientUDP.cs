@@ -98,8 +98,8 @@ public partial class ClientUDP : Node
 	public void CreateHUD(){
 		GD.Print("CreateHUD");
 		PackedScene myScene = (PackedScene)GD.Load("res://Client/HUD/MainScenes/HUD.tscn");
-		Node instance = myScene.Instantiate();
-		NetworkManager.instance.mainNode.AddChild(instance);
+		Node hud = myScene.Instantiate();
+		NetworkManager.instance.mainNode.AddChild(hud);
 		CharacterInfoHUD();
 	}
 	private async Task CharacterInfoHUD(){
@@ -136,8 +136,6 @@ public partial class ClientUDP : Node
 	}
 	public void OnClickValidateCreateNewCharacter(){
 		GD.Print("ValidateCreateNewCharacter");
-		Dictionary<string,Node> mappedStatistic = new Dictionary<string, Node>();
-
 		string[] statIds = NewCharacterScrollView.instance.playerStat.Select(stat => ((NewCharacterStatScrollItem)stat).statId).ToArray();
 		string[] statNumbers = NewCharacterScrollView.instance.playerStat.Select(stat => ((NewCharacterStatScrollItem)stat).statNumber.Text).ToArray();
 
@@ -150,9 +148,9 @@ public partial class ClientUDP : Node
 		((CanvasItem)CharacterList).Visible = true;
 
 		NetworkManager.instance.CreateNewCharacter(gameCharacterName.Text, statIds, statNumbers);
-		lazyTemporaryFonction();
+		ReloadCharacterList();
 	}
-	private async Task lazyTemporaryFonction(){
+	private async Task ReloadCharacterList(){
 
 		foreach(Node n in CharacterScrollView.instance.characters){
 			n.QueueFree();			
