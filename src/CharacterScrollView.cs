@@ -33,7 +33,7 @@ public partial class CharacterScrollView : Node
     /// Adds one entry to the list and binds it to the given character, so the entry's connect
     /// button can select that character.
     /// </summary>
-    public void AddCharacterList(GameCharacterData chacracter)
+    public void AddCharacterList(GameCharacterData character)
     {
 		GD.Print("CharacterScroolView line 44 : Add one character");
         PackedScene scrollViewItem = GD.Load<PackedScene>("res://Scenes/LoginScene/ClientHUD/Character/character_scroll_item.tscn");
@@ -44,8 +44,8 @@ public partial class CharacterScrollView : Node
         // The root of character_scroll_item.tscn must be a CharacterScrollItem, otherwise this
         // cast throws InvalidCastException.
         CharacterScrollItem itemToSetup = (CharacterScrollItem)item;
-        itemToSetup.NameText.Text = chacracter.Name;
-        itemToSetup.character = chacracter;
+        itemToSetup.NameText.Text = character.Name;
+        itemToSetup.character = character;
 		
     }
 } // public partial class CharacterScrollView : Node

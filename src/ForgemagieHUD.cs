@@ -80,15 +80,15 @@ public partial class ForgemagieHUD : Node
 	/// </summary>
 	public void ChangeValue (string rarity)
 	{
-        var CostReduction = 0;
+        var levelCost = 0;
         
         // AdditionForgemagieCost only reads fields and rolls nothing, so this printed value
         // matches the one added on the next line.
         GD.Print(AdditionForgemagieCost(rarity));
         // The fee is read before any stat is raised, so it sees the values as they were before
         // this roll.
-        CostReduction += AdditionForgemagieCost(rarity);
-        CostReduction += ForgemageDice(rarity);
+        levelCost += AdditionForgemagieCost(rarity);
+        levelCost += ForgemageDice(rarity);
 
         // Blank level fields are treated as 0 so int.Parse does not throw on empty text; other
         // non-numeric text still throws FormatException.
@@ -100,8 +100,8 @@ public partial class ForgemagieHUD : Node
         var Current = int.Parse(TextEditCurrentLevel.Text);
         var Max = int.Parse(TextEditMaxLevel.Text);
 
-        GD.Print(Current + " plus " + CostReduction + " = " + (Current + CostReduction));
-        Current += CostReduction;
+        GD.Print(Current + " plus " + levelCost + " = " + (Current + levelCost));
+        Current += levelCost;
         // Staying at or under the maximum keeps the roll. Example: Current 5, Max 10, dice 4, fee
         // 1 gives 10, so the roll is kept and the maximum grows.
         if (Current <= Max) {

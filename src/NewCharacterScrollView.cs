@@ -30,9 +30,9 @@ public partial class NewCharacterScrollView : Node
 
             // The root of newCharacterStat.tscn must be a NewCharacterStatScrollItem for this cast
             // to succeed. statId keeps the stat's key for the row.
-            NewCharacterStatScrollItem curStateItem = (NewCharacterStatScrollItem)item;
-            curStateItem.statName.Text = curStat.Value.Name;
-            curStateItem.statId = curStat.Value.Id;
+            NewCharacterStatScrollItem curStatItem = (NewCharacterStatScrollItem)item;
+            curStatItem.statName.Text = curStat.Value.Name;
+            curStatItem.statId = curStat.Value.Id;
         }
     }
 

@@ -221,7 +221,7 @@ public partial class PlayerStats : IPlayerStat, ISerializable, IDatabase
 		}
 	}
 	
-	public void ApplyModdifierToStat(IPlayerStat stat, int number)
+	public void ApplyModifierToStat(IPlayerStat stat, int number)
 	{
 
 		if (stat.StatType == StatType.Stat)
@@ -261,7 +261,7 @@ public partial class PlayerStats : IPlayerStat, ISerializable, IDatabase
 
 				if (((PlayerStats)statOut).StatModifierDictionnary.ContainsKey(ruleId))
 				{
-					ApplyModdifierToStat(statOut, -1 * ((PlayerStats)statOut).StatModifierDictionnary[ruleId].ModifierNumber);
+					ApplyModifierToStat(statOut, -1 * ((PlayerStats)statOut).StatModifierDictionnary[ruleId].ModifierNumber);
 					((PlayerStats)statOut).StatModifierDictionnary.Remove(ruleId);
 				}
 			}
@@ -270,7 +270,7 @@ public partial class PlayerStats : IPlayerStat, ISerializable, IDatabase
 
 				if (((PlayerBar)statOut).BarModifierDictionnary.ContainsKey(ruleId))
 				{
-					ApplyModdifierToStat(statOut, -1 * ((PlayerBar)statOut).BarModifierDictionnary[ruleId].ModifierNumber);
+					ApplyModifierToStat(statOut, -1 * ((PlayerBar)statOut).BarModifierDictionnary[ruleId].ModifierNumber);
 					((PlayerBar)statOut).BarModifierDictionnary.Remove(ruleId);
 				}
 			}
@@ -279,7 +279,7 @@ public partial class PlayerStats : IPlayerStat, ISerializable, IDatabase
 
 				if (((PlayerSpecialStat)statOut).SpecialStatModifierDictionnary.ContainsKey(ruleId))
 				{
-					ApplyModdifierToStat(statOut, -1 * ((PlayerSpecialStat)statOut).SpecialStatModifierDictionnary[ruleId].ModifierNumber);
+					ApplyModifierToStat(statOut, -1 * ((PlayerSpecialStat)statOut).SpecialStatModifierDictionnary[ruleId].ModifierNumber);
 					((PlayerSpecialStat)statOut).SpecialStatModifierDictionnary.Remove(ruleId);
 				}
 			}
@@ -288,7 +288,7 @@ public partial class PlayerStats : IPlayerStat, ISerializable, IDatabase
 
 				if (((PlayerSubStat)statOut).SubStatModifierDictionnary.ContainsKey(ruleId))
 				{
-					ApplyModdifierToStat(statOut, -1 * ((PlayerSubStat)statOut).SubStatModifierDictionnary[ruleId].ModifierNumber);
+					ApplyModifierToStat(statOut, -1 * ((PlayerSubStat)statOut).SubStatModifierDictionnary[ruleId].ModifierNumber);
 					((PlayerSubStat)statOut).SubStatModifierDictionnary.Remove(ruleId);
 				}
 			}
@@ -312,7 +312,7 @@ public partial class PlayerStats : IPlayerStat, ISerializable, IDatabase
 			{
 				bonus = newValue + 4 + number;
 			}
-			ApplyModdifierToStat(statOut, bonus);
+			ApplyModifierToStat(statOut, bonus);
 			if (statOut.StatType == StatType.Stat)
 			{
 				// The stored ModifierNumber is exactly what was applied, so the next call can

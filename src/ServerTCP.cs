@@ -8,7 +8,7 @@ public partial class ServerTCP : Node
     public delegate void Clientdisconnect();
 
     public Clientdisconnect clientdisconnect;
-    public Clientdisconnect clientconnect;
+    public Clientconnect clientconnect;
 
 
 
@@ -21,7 +21,7 @@ public partial class ServerTCP : Node
     private void CreateServer(string adress, int port)
     {
         TcpServer server = new TcpServer();
-        Error tcpErr = server.Listen((ushort)3569, "127.0.0.1");
+        Error tcpErr = server.Listen(3569, "127.0.0.1");
         GD.Print(tcpErr);
         if (tcpErr == Error.Ok)
         {

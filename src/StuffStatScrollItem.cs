@@ -29,16 +29,13 @@ public partial class StuffStatScrollItem : Node
 
 		if(newString != "")
 		{
-			if(newString != "")
+			if (newString.Any(c => !char.IsDigit(c)))
 			{
-				if (newString.Any(c => !char.IsDigit(c)))
-				{
-					Console.WriteLine("The string contains non-numeric characters.");
-				}
-				else
-				{
-					value = Int32.Parse(newString);
-				}
+				Console.WriteLine("The string contains non-numeric characters.");
+			}
+			else
+			{
+				value = Int32.Parse(newString);
 			}
 		}
 

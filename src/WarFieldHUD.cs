@@ -8,7 +8,7 @@ public partial class WarFieldHUD : Node
 	[Export] Node scrollViewContentWarField;
 
 	//Le Scroll contenant la liste des zones de guerre
-	public List<Node> warFiellds = new List<Node>();
+	public List<Node> warFields = new List<Node>();
 	public override void _Ready()
 	{
 		instance = this;
@@ -26,9 +26,9 @@ public partial class WarFieldHUD : Node
 			// The item is added first so its index is known when the repartition panel is placed
 			// right after it.
 			scrollViewContentWarField.AddChild(warFieldScrollItemNode);
-			warFiellds.Add(warFieldScrollItemNode);
+			warFields.Add(warFieldScrollItemNode);
 			WarFieldScrollItem warFieldPrefab = (WarFieldScrollItem)warFieldScrollItemNode.GetNode("Script");
-			warFieldPrefab.warFIeld = warFieldEntry.Value;
+			warFieldPrefab.warField = warFieldEntry.Value;
 			warFieldPrefab.NameZone.Text = warFieldEntry.Value.Name;
 
 			//creation du composant qui contiendra les repartition de soldat , la selection des commandant // un par warField

@@ -2,7 +2,7 @@ using Godot;
 
 public partial class WarFieldScrollItem : Node
 {
-	public WarField warFIeld;
+	public WarField warField;
 	[Export] public Node WarFieldScrollItemNode;
 	[Export] public Label NameZone;
 	[Export] public Label rightArmyName;

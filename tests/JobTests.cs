@@ -46,7 +46,7 @@ public class JobTests
         Assert.Equal(("Strength", "★★★★★★", "0", "MGT", "1"), (Row("0S1").statName.Text, Row("0S1").statStar.Text, Row("0S1").accTotal.Text, Row("0S1").subStatName.Text, Row("0S1").subStatTotal.Text));
         Assert.Equal(("Agility", "0", "DDG", "3"), (Row("0S2").statName.Text, Row("0S2").accTotal.Text, Row("0S2").subStatName.Text, Row("0S2").subStatTotal.Text));
         Assert.Equal(new[] { "0S1", "0S2", "SB5", "SB6" }, CharacterStatManager.instance.stuffStats.Keys);
-        var warField = (WarFieldScrollItem)WarFieldHUD.instance.warFiellds.Single().GetNode("Script");
+        var warField = (WarFieldScrollItem)WarFieldHUD.instance.warFields.Single().GetNode("Script");
         Assert.Equal("Northern Pass", warField.NameZone.Text);
         Assert.False(((CanvasItem)warField.warCharacterRepartition).Visible);
         var repartition = (WarCharacterRepartition)warField.warCharacterRepartition.GetNode("Script");
@@ -99,7 +99,7 @@ public class JobTests
     {
         using var server = HostProcess.Server();
         Game.OpenHud("alice", "alice123");
-        var warField = (WarFieldScrollItem)WarFieldHUD.instance.warFiellds.Single().GetNode("Script");
+        var warField = (WarFieldScrollItem)WarFieldHUD.instance.warFields.Single().GetNode("Script");
         warField.WarCharacterRepartitionInfo();
         Assert.True(((CanvasItem)warField.warCharacterRepartition).Visible);
         var repartition = (WarCharacterRepartition)warField.warCharacterRepartition.GetNode("Script");
@@ -141,7 +141,7 @@ public class JobTests
         bob.WaitFor("selectedGeneralName.Text = Empty");
 
         var tree = Game.OpenHud("alice", "alice123");
-        var repartition = (WarCharacterRepartition)WarFieldHUD.instance.warFiellds.Single().GetNode<WarFieldScrollItem>("Script").warCharacterRepartition.GetNode("Script");
+        var repartition = (WarCharacterRepartition)WarFieldHUD.instance.warFields.Single().GetNode<WarFieldScrollItem>("Script").warCharacterRepartition.GetNode("Script");
         repartition.ChooseGeneral("right");
         Info.selectedCurrentActionGeneral.Text = "Attack";
         Info.ChooseBattleActionGeneral();
@@ -163,7 +163,7 @@ public class JobTests
     {
         using var server = HostProcess.Server();
         var tree = Game.OpenHud("alice", "alice123");
-        var repartition = (WarCharacterRepartition)WarFieldHUD.instance.warFiellds.Single().GetNode<WarFieldScrollItem>("Script").warCharacterRepartition.GetNode("Script");
+        var repartition = (WarCharacterRepartition)WarFieldHUD.instance.warFields.Single().GetNode<WarFieldScrollItem>("Script").warCharacterRepartition.GetNode("Script");
         repartition.ChooseGeneral("right");
         Info.ScrollViewBattalionArmy.GetChildren()[0].GetNode<ArmyBattalionItem>("Script").scrollViewRightArmy.GetChildren()[0].GetNode<UnitWarArmyItem>("Script").unitButton.EmitPressed();
         Assert.Equal("x10", Info.selectedUnitQuantity.Text);

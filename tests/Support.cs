@@ -54,7 +54,7 @@ public static class Game
         var tree = LogIn(login, password);
         tree.Until(() => CharacterScrollView.instance.characters.Count > 0 && RolePlayManager.instance.RolePlayDataLoaded);
         ((CharacterScrollItem)CharacterScrollView.instance.characters[0]).OnConnectPressed();
-        tree.Until(() => WarFieldHUD.instance != null && WarFieldHUD.instance.warFiellds.Count > 0);
+        tree.Until(() => WarFieldHUD.instance != null && WarFieldHUD.instance.warFields.Count > 0);
         return tree;
     }
 
