@@ -1,4 +1,4 @@
--- The plainest content with which every job runs: role-play 1 and its rule, two stats (one moving a
+-- The plainest content with which every part of the game runs: role-play 1 and its rule, two stats (one moving a
 -- bar by statModifiers, one giving a sub-stat a statRule bonus), each linked to its own sub-stat, a
 -- bar, a special stat, two users (passwords alice123 and bob123) with one character each, and a war
 -- field between two armies of unequal size.

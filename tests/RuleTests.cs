@@ -4,7 +4,7 @@ using Godot;
 using SimpleJSON;
 using Xunit;
 
-// The rules that the jobs rest on, on in-memory data: no services needed.
+// The rules that the game rests on, on in-memory data: no services needed.
 public class RuleTests
 {
     private static GameCharacterData Enabled()

@@ -2,7 +2,7 @@ using System.Linq;
 using Godot;
 using Xunit;
 
-// The start as host/ builds it: the server (job 1), log-in (job 2), estate editor (job 11), TCP (job 12).
+// The start as host/ builds it: the server, log-in, the estate editor and TCP.
 public class StartTests
 {
     [Fact]

@@ -2,8 +2,8 @@ using System.Linq;
 using Godot;
 using Xunit;
 
-// Jobs 3 to 9 from a client's side, the server as its own program over a fresh database.
-public class JobTests
+// Character creation to battle from a client's side, the server as its own program over a fresh database.
+public class ClientTests
 {
     private static StatListScrollItem Row(string statId) => (StatListScrollItem)CharacterStatManager.instance.characterStats[statId];
     private static WarInformationHUD Info => WarInformationHUD.instance;
