@@ -186,16 +186,16 @@ public partial class NetworkManager : Node
         WarFieldBattleManager.instance.StartBattle(warfield);
     }
 
-    public void SaveYourGameCharacter(string GameCharacterData)
+    public void SaveYourGameCharacter(string serializedGameCharacterData)
     {
-        RpcId(1, nameof(CommandSaveYourGameCharactert), GameCharacterData);
+        RpcId(1, nameof(CommandSaveYourGameCharacter), serializedGameCharacterData);
     }
 
 
     [Rpc(MultiplayerApi.RpcMode.AnyPeer, CallLocal = true, TransferMode = MultiplayerPeer.TransferModeEnum.Reliable)]
-    async void CommandSaveYourGameCharactert(string GameCharacterData)
+    async void CommandSaveYourGameCharacter(string serializedGameCharacterData)
     {
-        GameCharacterData gameCharacterData = (GameCharacterData)ISerializable.Deserialize(GameCharacterData);
+        GameCharacterData gameCharacterData = (GameCharacterData)ISerializable.Deserialize(serializedGameCharacterData);
         // Only a logged-in user's own character is saved.
         string owned = "[]";
         if (ServerUDP.instance.UserDictionnary.TryGetValue(Multiplayer.GetRemoteSenderId(), out User user))
